@@ -1,0 +1,203 @@
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Data;
+
+using Uno.UI.Xaml;
+
+namespace CymeMex.Views
+{
+    public sealed partial class MainPage : Page
+    {
+        /// <summary>
+        /// Builds the page's controls; each control's visibility or content follows view model
+        /// properties through bindings.
+        /// </summary>
+        private void InitializeComponent()
+        {
+            this.FontSize = 13d;
+
+            this._component_0 = new global::Microsoft.UI.Xaml.Controls.TextBlock
+            {
+            };
+            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_0, global::Microsoft.UI.Xaml.Controls.TextBlock.TextProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
+            new global::Microsoft.UI.Xaml.Data.Binding
+            {
+                Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneWay,
+                FallbackValue = "",
+            }, this, static (___b, ____this) =>
+            {
+                return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_1(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), null, new[] { "ViewModel.SelectedDevice.DetailText" });
+            }));
+            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_0, global::Microsoft.UI.Xaml.UIElement.VisibilityProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
+            new global::Microsoft.UI.Xaml.Data.Binding
+            {
+                Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneWay,
+            }, this, static (___b, ____this) =>
+            {
+                return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_2(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), null, new[] { "ViewModel.HasSelection" });
+            }));
+
+            this._component_1 = new global::Microsoft.UI.Xaml.Controls.TextBlock
+            {
+            };
+            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_1, global::Microsoft.UI.Xaml.Controls.TextBlock.TextProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
+            new global::Microsoft.UI.Xaml.Data.Binding
+            {
+                Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneTime,
+            }, this, static (___b, ____this) =>
+            {
+                return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_3(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), null, null);
+            }));
+            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_1, global::Microsoft.UI.Xaml.UIElement.VisibilityProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
+            new global::Microsoft.UI.Xaml.Data.Binding
+            {
+                Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneWay,
+            }, this, static (___b, ____this) =>
+            {
+                return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_4(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), null, new[] { "ViewModel.HasNoSelection" });
+            }));
+
+            this._component_2 = new global::Microsoft.UI.Xaml.Controls.ComboBox
+            {
+            };
+            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_2, global::Microsoft.UI.Xaml.Controls.ItemsControl.ItemsSourceProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
+            new global::Microsoft.UI.Xaml.Data.Binding
+            {
+                Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneTime,
+            }, this, static (___b, ____this) =>
+            {
+                return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_5(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), null, null);
+            }));
+            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_2, global::Microsoft.UI.Xaml.Controls.Primitives.Selector.SelectedItemProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
+            new global::Microsoft.UI.Xaml.Data.Binding
+            {
+                Mode = global::Microsoft.UI.Xaml.Data.BindingMode.TwoWay,
+                Converter = (global::Microsoft.UI.Xaml.Data.IValueConverter)(((Uno.UI.ResourceResolverSingleton)Uno.UI.ResourceResolverSingleton.Instance).ResolveResourceStatic("PassThrough", typeof(global::Microsoft.UI.Xaml.Data.IValueConverter), GlobalStaticResources.__ParseContext_)),
+            }, this, static (___b, ____this) =>
+            {
+                return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_6(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), static (___ctx, __value) =>
+                {
+                    if(___ctx is global::CymeMex.Views.MainPage ___typedCtx)
+                    {
+                        global::CymeMex.Views.MainPage.TrySetInstance_xBind_6(___typedCtx, __value);
+                    }
+                }, new[] { "ViewModel.SelectedDevice" });
+            }));
+            ((Uno.UI.ResourceResolverSingleton)Uno.UI.ResourceResolverSingleton.Instance).ApplyResource(_component_2, global::Microsoft.UI.Xaml.FrameworkElement.StyleProperty, "CompactComboBox", isThemeResourceExtension: false, isHotReloadSupported: false, GlobalStaticResources.__ParseContext_);
+            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_2, global::Microsoft.UI.Xaml.UIElement.VisibilityProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
+            new global::Microsoft.UI.Xaml.Data.Binding
+            {
+                Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneWay,
+            }, this, static (___b, ____this) =>
+            {
+                return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_7(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), null, new[] { "ViewModel.HasSeveralDevices" });
+            }));
+
+            this._component_3 = new global::Microsoft.UI.Xaml.Controls.Button
+            {
+            };
+            this._component_3.Click += RemapperIdentify_Click;
+            ((Uno.UI.ResourceResolverSingleton)Uno.UI.ResourceResolverSingleton.Instance).ApplyResource(_component_3, global::Microsoft.UI.Xaml.FrameworkElement.StyleProperty, "CompactButton", isThemeResourceExtension: false, isHotReloadSupported: false, GlobalStaticResources.__ParseContext_);
+            global::Microsoft.UI.Xaml.Controls.ToolTipService.SetToolTip(_component_3, "Blink the Re-Mapper's LEDs for 5 seconds");
+            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_3, global::Microsoft.UI.Xaml.UIElement.VisibilityProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
+            new global::Microsoft.UI.Xaml.Data.Binding
+            {
+                Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneWay,
+                FallbackValue = "Collapsed",
+            }, this, static (___b, ____this) =>
+            {
+                return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_8(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), null, new[] { "ViewModel.SelectedDevice.CanIdentify" });
+            }));
+
+            this._component_4 = new global::Microsoft.UI.Xaml.Controls.Button
+            {
+            };
+            this.__nameScope.RegisterName("SettingsButton", _component_4);
+            SettingsButton = _component_4;
+            this._component_4.Click += RemapperSettings_Click;
+            ((Uno.UI.ResourceResolverSingleton)Uno.UI.ResourceResolverSingleton.Instance).ApplyResource(_component_4, global::Microsoft.UI.Xaml.FrameworkElement.StyleProperty, "CompactButton", isThemeResourceExtension: false, isHotReloadSupported: false, GlobalStaticResources.__ParseContext_);
+            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_4, global::Microsoft.UI.Xaml.UIElement.VisibilityProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
+            new global::Microsoft.UI.Xaml.Data.Binding
+            {
+                Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneWay,
+                FallbackValue = "Collapsed",
+            }, this, static (___b, ____this) =>
+            {
+                return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_9(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), null, new[] { "ViewModel.SelectedDevice.HasSettings" });
+            }));
+
+            this._component_5 = new global::Microsoft.UI.Xaml.Controls.Button
+            {
+            };
+            this.__nameScope.RegisterName("FirmwareButton", _component_5);
+            FirmwareButton = _component_5;
+            this._component_5.Click += ModuleFirmware_Click;
+            ((Uno.UI.ResourceResolverSingleton)Uno.UI.ResourceResolverSingleton.Instance).ApplyResource(_component_5, global::Microsoft.UI.Xaml.FrameworkElement.StyleProperty, "CompactButton", isThemeResourceExtension: false, isHotReloadSupported: false, GlobalStaticResources.__ParseContext_);
+            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_5, global::Microsoft.UI.Xaml.UIElement.VisibilityProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
+            new global::Microsoft.UI.Xaml.Data.Binding
+            {
+                Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneWay,
+            }, this, static (___b, ____this) =>
+            {
+                return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_10(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), null, new[] { "ViewModel.HasSelection" });
+            }));
+
+            this._component_6 = new global::Microsoft.UI.Xaml.Controls.Button
+            {
+            };
+            this._component_6.Click += RefreshDevices_Click;
+            ((Uno.UI.ResourceResolverSingleton)Uno.UI.ResourceResolverSingleton.Instance).ApplyResource(_component_6, global::Microsoft.UI.Xaml.FrameworkElement.StyleProperty, "CompactButton", isThemeResourceExtension: false, isHotReloadSupported: false, GlobalStaticResources.__ParseContext_);
+
+            this._component_7 = new global::Microsoft.UI.Xaml.Controls.Button
+            {
+            };
+            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_7, global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase.CommandProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
+            new global::Microsoft.UI.Xaml.Data.Binding
+            {
+                Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneTime,
+            }, this, static (___b, ____this) =>
+            {
+                return ___b.SetBindingXBindProvider(____this, static (___ctx) =>
+                {
+                    var t = ___ctx is global::CymeMex.Views.MainPage ___typedCtx
+                    ? (true, ___typedCtx.ViewModel.AllowPortAccessCommand)
+                    : (false, null);
+                    return (t.Item1, (object?)t.Item2);
+                }, null, null);
+            }));
+            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_7, global::Microsoft.UI.Xaml.UIElement.VisibilityProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
+            new global::Microsoft.UI.Xaml.Data.Binding
+            {
+                Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneWay,
+            }, this, static (___b, ____this) =>
+            {
+                return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_12(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), null, new[] { "ViewModel.NeedsPortPermission" });
+            }));
+
+            this._component_8 = new global::Microsoft.UI.Xaml.Controls.InfoBar
+            {
+            };
+            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_8, global::Microsoft.UI.Xaml.Controls.InfoBar.IsOpenProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
+            new global::Microsoft.UI.Xaml.Data.Binding
+            {
+                Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneWay,
+            }, this, static (___b, ____this) =>
+            {
+                return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_13(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), null, new[] { "ViewModel.HasProblem" });
+            }));
+            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_8, global::Microsoft.UI.Xaml.Controls.InfoBar.MessageProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
+            new global::Microsoft.UI.Xaml.Data.Binding
+            {
+                Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneWay,
+            }, this, static (___b, ____this) =>
+            {
+                return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_14(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), null, new[] { "ViewModel.Problem" });
+            }));
+            var ActInfBar = new global::Microsoft.UI.Xaml.Controls.Button
+            {
+            };
+            ActInfBar.Click += RemapperClearErrors_Click;
+            this._component_8.ActionButton = ActInfBar;
+        }
+    }
+}

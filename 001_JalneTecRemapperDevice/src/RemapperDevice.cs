@@ -1,12 +1,12 @@
 using System.Buffers.Binary;
 using System.Threading;
-using JalneTec.Remapper.Device.Mappings;
-using JalneTec.Remapper.Device.Protocol;
-using JalneTec.Remapper.Device.Test;
-using JalneTec.Remapper.Device.Transport;
+using CymeMex.Device.Mappings;
+using CymeMex.Device.Protocol;
+using CymeMex.Device.Test;
+using CymeMex.Device.Transport;
 using Microsoft.Extensions.Logging;
 
-namespace JalneTec.Remapper.Device;
+namespace CymeMex.Device;
 
 /// <summary>
 /// A Re-Mapper connected over a transport. Requests are sent one at a time, each waiting for its reply.
@@ -561,4 +561,12 @@ public static class UdevRule
             return UdevRuleResult.Failed;
         }
     }
+}
+
+/// <summary>How installing the udev rule ended.</summary>
+public enum UdevRuleResult
+{
+    Installed,
+    Cancelled,
+    Failed,
 }

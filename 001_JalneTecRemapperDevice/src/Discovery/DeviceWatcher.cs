@@ -1,6 +1,6 @@
 using Microsoft.Extensions.Logging;
 
-namespace JalneTec.Remapper.Device.Discovery;
+namespace CymeMex.Device.Discovery;
 
 /// <summary>
 /// Keeps track of the Re-Mappers plugged into the machine. Serial ports don't announce their

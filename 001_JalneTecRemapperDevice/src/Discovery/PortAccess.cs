@@ -1,6 +1,6 @@
 using System.Runtime.InteropServices;
 
-namespace JalneTec.Remapper.Device.Discovery;
+namespace CymeMex.Device.Discovery;
 
 /// <summary>
 /// Whether another program on the machine has a serial port open, asked without opening it

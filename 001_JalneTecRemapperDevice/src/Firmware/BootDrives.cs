@@ -1,6 +1,6 @@
 using System.IO;
 
-namespace JalneTec.Remapper.Device.Firmware;
+namespace CymeMex.Device.Firmware;
 
 /// <summary>The USB drive an RP2040 in its ROM boot loader exposes as a mass-storage device.</summary>
 public static class BootDrives

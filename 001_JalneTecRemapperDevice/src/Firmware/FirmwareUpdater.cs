@@ -1,4 +1,4 @@
-namespace JalneTec.Remapper.Device.Firmware;
+namespace CymeMex.Device.Firmware;
 
 /// <summary>
 /// Installs a UF2 image on a Re-Mapper: restarts it into its boot loader, waits for the "RPI-RP2"

@@ -1,4 +1,4 @@
-namespace JalneTec.Remapper.Device.Mappings;
+namespace CymeMex.Device.Mappings;
 
 /// <summary>
 /// The device's 512-channel output mapping: which input drives each output.

@@ -1,6 +1,6 @@
 using System.Globalization;
 
-namespace JalneTec.Remapper.Device.Mappings;
+namespace CymeMex.Device.Mappings;
 
 /// <summary>What one output channel is driven by.</summary>
 public enum MappingKind

@@ -4,7 +4,7 @@ using YamlDotNet.Core;
 using YamlDotNet.Serialization;
 using YamlDotNet.Serialization.NamingConventions;
 
-namespace JalneTec.Remapper.Device.Mappings;
+namespace CymeMex.Device.Mappings;
 
 /// <summary>
 /// The suggested per-device YAML file: the installed mapping in the configuration file format

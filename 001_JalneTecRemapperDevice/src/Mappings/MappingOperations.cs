@@ -1,4 +1,4 @@
-namespace JalneTec.Remapper.Device.Mappings;
+namespace CymeMex.Device.Mappings;
 
 /// <summary>
 /// The multi-select fill, reset, patch and offset operations behind the output grid.

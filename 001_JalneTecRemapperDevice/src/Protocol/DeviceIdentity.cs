@@ -1,7 +1,7 @@
 using System.Buffers;
 using System.Buffers.Binary;
 
-namespace JalneTec.Remapper.Device.Protocol;
+namespace CymeMex.Device.Protocol;
 
 /// <summary>One CMD_SERIAL reply.</summary>
 /// <remarks>

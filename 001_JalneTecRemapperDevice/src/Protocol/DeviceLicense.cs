@@ -1,6 +1,6 @@
 using System.Buffers.Binary;
 
-namespace JalneTec.Remapper.Device.Protocol;
+namespace CymeMex.Device.Protocol;
 
 /// <summary>
 /// The 96 byte device license: saved in the device's flash and returned with every

@@ -2,7 +2,7 @@ using System;
 using System.Buffers.Binary;
 using System.IO;
 
-namespace JalneTec.Remapper.Device.Protocol
+namespace CymeMex.Device.Protocol
 {
     /// <summary>The device's live state, as returned by <see cref="Command.GetStatus"/>.</summary>
     /// <remarks>

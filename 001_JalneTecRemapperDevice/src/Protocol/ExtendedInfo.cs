@@ -1,7 +1,7 @@
 using System.Buffers.Binary;
 using System.Text;
 
-namespace JalneTec.Remapper.Device.Protocol;
+namespace CymeMex.Device.Protocol;
 
 /// <summary>
 /// The CMD_EXTENDED reply (0x101.3): protocol and firmware versions, the module

@@ -1,4 +1,4 @@
-namespace JalneTec.Remapper.Device.Protocol;
+namespace CymeMex.Device.Protocol;
 
 /// <summary>
 /// Framing: 0x7E Label LenL LenH payload... 0xE7.

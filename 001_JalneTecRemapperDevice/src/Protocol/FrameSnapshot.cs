@@ -2,7 +2,7 @@ using System;
 using System.Buffers.Binary;
 using System.IO;
 
-namespace JalneTec.Remapper.Device.Protocol
+namespace CymeMex.Device.Protocol
 {
     /// <summary>The latest frame on one of the device's ports, as it arrived off the wire.</summary>
     /// <remarks>

@@ -1,4 +1,4 @@
-namespace JalneTec.Remapper.Device.Protocol;
+namespace CymeMex.Device.Protocol;
 
 /// <summary>
 /// One port's incoming-DMX rate, from CMD_RX_STATUS.

@@ -1,4 +1,4 @@
-namespace JalneTec.Remapper.Device.Protocol;
+namespace CymeMex.Device.Protocol;
 
 /// <summary>How a settings write ended.</summary>
 /// <remarks>

@@ -1,4 +1,4 @@
-namespace JalneTec.Remapper.Device.Protocol
+namespace CymeMex.Device.Protocol
 {
     /// <summary>One of the device's settings, as reported by the device.</summary>
     /// <remarks>

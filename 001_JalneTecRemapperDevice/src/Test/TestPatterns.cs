@@ -1,6 +1,6 @@
-using JalneTec.Remapper.Device.Transport;
+using CymeMex.Device.Transport;
 
-namespace JalneTec.Remapper.Device.Test;
+namespace CymeMex.Device.Test;
 
 /// <summary>DMX test levels: all channels, one colour in every third channel, or a moving sine.</summary>
 public static class TestPatterns
@@ -197,3 +197,14 @@ public sealed class TestSender(RemapperDevice device, TimeSpan? resendInterval =
 
 /// The Re-Mapper refused the test, for example because it is not activated.
 public sealed class DeviceTestRefusedException(string message) : Exception(message);
+
+/// The patterns <see cref="TestPatterns.Build"/> renders.
+public enum TestPattern
+{
+   All,
+   Red,
+   Green,
+   Blue,
+   Sine,
+   Off
+}

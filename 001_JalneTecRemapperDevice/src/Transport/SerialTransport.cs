@@ -1,7 +1,7 @@
 using Microsoft.Extensions.Logging;
 using System.IO.Ports;
 
-namespace JalneTec.Remapper.Device.Transport;
+namespace CymeMex.Device.Transport;
 
 /// Underlying serial reply timeout while the port is still usable.
 public sealed class DeviceTimeoutException(string message) : TimeoutException(message);

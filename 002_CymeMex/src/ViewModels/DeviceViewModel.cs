@@ -139,7 +139,7 @@ public sealed partial class DeviceViewModel : ObservableObject, IDisposable
             FrameSnapshot? output = null;
             // Devices that can't read their output get a sample with a null output frame rather
             // than a failed round.
-            if (Device.CanReadOutput) output = await Device.GetSnapshotAsync(SnapshotSource.Output, cancellationToken).ConfigureAwait(false);
+            if (Device.CanReadOutput) output = await Device.GetSnapshotAsync(SnapshotSource.Output2, cancellationToken).ConfigureAwait(false);
             return new MonitorSample(status, input, output, null);
         }
         catch (Exception failure) when (failure is DeviceTimeoutException or DeviceProtocolException or InvalidDataException)

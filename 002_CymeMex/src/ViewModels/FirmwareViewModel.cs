@@ -192,7 +192,7 @@ public sealed partial class FirmwareViewModel : ObservableObject
     /// Whether the Re-Mapper's firmware can't restart itself for an update, so the person has to
     /// hold BOOTSEL while plugging it in.
     /// </summary>
-    public bool NeedsBootsel => device is not null && !device.Device.Has(DeviceCapabilities.Reboot);
+    public bool NeedsBootsel => device is not null && !device.Device.Has(DeviceCapabilities.Bootloader);
 
     public string BootselHelp =>
         "This firmware can't restart itself for an update. When you press Install: unplug the Re-Mapper's USB cable, hold the BOOTSEL button on the Pico, plug the cable back in and let go. The app finds the RPI-RP2 drive and installs the firmware.";

@@ -433,7 +433,7 @@ public sealed partial class MappingEditorViewModel : ObservableObject
                 EditKind = EditKind.Fixed;
                 Level = entry.Level;
                 break;
-            case MappingKind.Digital:
+            case MappingKind.DigitalInput:
                 EditKind = EditKind.Digital;
                 Level = entry.Level;
                 // The entry holds the input as 1 to 4, while the form uses a 0-based index.

@@ -12,8 +12,8 @@ public static class MappingText
     {
         MappingKind.Input when entry.IsOneToOne(channel) => "1:1",
         MappingKind.Input => "Input",
-        MappingKind.FixedLevel => "Fixed",
-        MappingKind.Digital => "Digital",
+        MappingKind.Fixed => "Fixed",
+        MappingKind.DigitalInput => "Digital",
         _ => "Invalid",
     };
 
@@ -24,9 +24,9 @@ public static class MappingText
     {
         MappingKind.Input when entry.IsOneToOne(channel) => $"Input {channel} (1:1)",
         MappingKind.Input => $"Input {entry.InputChannel}",
-        MappingKind.FixedLevel => $"Fixed level {entry.Level}",
-        MappingKind.Digital when entry.Inverted => $"Digital input {entry.DigitalInput} off → {entry.Level}",
-        MappingKind.Digital => $"Digital input {entry.DigitalInput} on → {entry.Level}",
+        MappingKind.Fixed => $"Fixed level {entry.Level}",
+        MappingKind.DigitalInput when entry.Inverted => $"Digital input {entry.DigitalInput} off → {entry.Level}",
+        MappingKind.DigitalInput => $"Digital input {entry.DigitalInput} on → {entry.Level}",
         _ => $"Invalid value {entry.InvalidRaw} (outputs 0)",
     };
 }

@@ -22,12 +22,12 @@ public sealed partial class TestViewModel : ObservableObject
     /// <summary>The patterns in the order the list shows them; an empty selection is not one of them.</summary>
     private static readonly TestPattern[] PatternOrder =
     [
-        TestPattern.Level,
-        TestPattern.Zero,
-        TestPattern.Chase,
-        TestPattern.Ramp,
-        TestPattern.Binary,
+        TestPattern.All,
+        TestPattern.Red,
+        TestPattern.Green,
+        TestPattern.Blue,
         TestPattern.Sine,
+        TestPattern.Off,
     ];
 
     private readonly RemapperDevice device;
@@ -50,7 +50,7 @@ public sealed partial class TestViewModel : ObservableObject
     {
         this.device = device;
         this.ui = ui;
-        IsAvailable = device.Has(DeviceCapabilities.DeviceTest);
+        IsAvailable = device.Has(DeviceCapabilities.Test);
         // The command stays enabled while testing, so it can always stop, even after activation is
         // lost.
         StartStopCommand = new AsyncRelayCommand(StartStopAsync, () => CanStart || IsTesting);
@@ -250,7 +250,7 @@ public sealed partial class TestViewModel : ObservableObject
         try
         {
             // The output to return to, and the digital outputs the run starts with.
-            var output = await device.GetSnapshotAsync(SnapshotSource.Output).ConfigureAwait(true);
+            var output = await device.GetSnapshotAsync(SnapshotSource.Output2).ConfigureAwait(true);
             var status = await device.GetStatusAsync().ConfigureAwait(true);
             frozen = [.. output.Channels];
             // Setting the digital outputs from the device's status must not send a change: no
@@ -446,7 +446,7 @@ public sealed partial class TestViewModel : ObservableObject
     /// <summary>What is being sent, for the message under the channels.</summary>
     private string SendingText() => Pattern switch
     {
-        TestPattern.Zero => $"Channels {From}–{To} at 0; the rest as captured.",
+        TestPattern.Off => $"Channels {From}–{To} at 0; the rest as captured.",
         { } pattern => $"{pattern} on channels {From}–{To} at {LevelText}; the rest as captured.",
         null => "Sending the output as it was when the test started.",
     };

@@ -1,6 +1,7 @@
 using Microsoft.UI.Xaml;
 using CymeMex.Device;
 using CymeMex.Services;
+using Uno.UI.Hosting;
 
 namespace CymeMex;
 
@@ -13,8 +14,26 @@ public class Program
 	public static SingleInstance? Instance { get; private set; }
 
 	/// <summary>
-	/// Instance is never assigned here, so it stays null and no re-activation handler is attached.
+	/// Velopack's hook first (it may handle an install or update step and exit), then the log, then
+	/// the single-instance gate: a running copy that answered is brought forward and this one
+	/// exits; otherwise Instance holds the gate and App wires re-activation to it. Then the Uno X11
+	/// host runs the app until its window closes.
 	/// </summary>
 	private static void Main(string[] args)
-		=> Microsoft.UI.Xaml.Application.Start(_ => new App());
+	{
+		Velopack.VelopackApp.Build().Run();
+		LogFile.Start();
+		try
+		{
+			Instance = SingleInstance.Start(out var exit);
+			if (exit)
+				return;
+			UnoPlatformHostBuilder.Create().App(() => new App()).UseX11().Build().Run();
+		}
+		finally
+		{
+			Instance?.Dispose();
+			LogFile.Stop();
+		}
+	}
 }

@@ -12,146 +12,146 @@ namespace CymeMex.Views
         /// Builds the page's controls; each control's visibility or content follows view model
         /// properties through bindings.
         /// </summary>
-        private void InitializeComponent()
+        private void InitializeHeader()
         {
             this.FontSize = 13d;
 
-            this._component_0 = new global::Microsoft.UI.Xaml.Controls.TextBlock
+            this._component_59 = new global::Microsoft.UI.Xaml.Controls.TextBlock
             {
             };
-            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_0, global::Microsoft.UI.Xaml.Controls.TextBlock.TextProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
+            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_59, global::Microsoft.UI.Xaml.Controls.TextBlock.TextProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
             new global::Microsoft.UI.Xaml.Data.Binding
             {
                 Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneWay,
                 FallbackValue = "",
             }, this, static (___b, ____this) =>
             {
-                return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_1(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), null, new[] { "ViewModel.SelectedDevice.DetailText" });
+                return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_15(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), null, new[] { "ViewModel.SelectedDevice.DetailText" });
             }));
-            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_0, global::Microsoft.UI.Xaml.UIElement.VisibilityProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
+            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_59, global::Microsoft.UI.Xaml.UIElement.VisibilityProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
             new global::Microsoft.UI.Xaml.Data.Binding
             {
                 Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneWay,
             }, this, static (___b, ____this) =>
             {
-                return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_2(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), null, new[] { "ViewModel.HasSelection" });
+                return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_16(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), null, new[] { "ViewModel.HasSelection" });
             }));
 
-            this._component_1 = new global::Microsoft.UI.Xaml.Controls.TextBlock
+            this._component_60 = new global::Microsoft.UI.Xaml.Controls.TextBlock
             {
             };
-            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_1, global::Microsoft.UI.Xaml.Controls.TextBlock.TextProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
+            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_60, global::Microsoft.UI.Xaml.Controls.TextBlock.TextProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
             new global::Microsoft.UI.Xaml.Data.Binding
             {
                 Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneTime,
             }, this, static (___b, ____this) =>
             {
-                return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_3(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), null, null);
+                return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_17(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), null, null);
             }));
-            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_1, global::Microsoft.UI.Xaml.UIElement.VisibilityProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
+            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_60, global::Microsoft.UI.Xaml.UIElement.VisibilityProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
             new global::Microsoft.UI.Xaml.Data.Binding
             {
                 Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneWay,
             }, this, static (___b, ____this) =>
             {
-                return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_4(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), null, new[] { "ViewModel.HasNoSelection" });
+                return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_18(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), null, new[] { "ViewModel.HasNoSelection" });
             }));
 
-            this._component_2 = new global::Microsoft.UI.Xaml.Controls.ComboBox
+            this._component_61 = new global::Microsoft.UI.Xaml.Controls.ComboBox
             {
             };
-            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_2, global::Microsoft.UI.Xaml.Controls.ItemsControl.ItemsSourceProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
+            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_61, global::Microsoft.UI.Xaml.Controls.ItemsControl.ItemsSourceProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
             new global::Microsoft.UI.Xaml.Data.Binding
             {
                 Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneTime,
             }, this, static (___b, ____this) =>
             {
-                return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_5(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), null, null);
+                return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_19(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), null, null);
             }));
-            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_2, global::Microsoft.UI.Xaml.Controls.Primitives.Selector.SelectedItemProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
+            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_61, global::Microsoft.UI.Xaml.Controls.Primitives.Selector.SelectedItemProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
             new global::Microsoft.UI.Xaml.Data.Binding
             {
                 Mode = global::Microsoft.UI.Xaml.Data.BindingMode.TwoWay,
                 Converter = (global::Microsoft.UI.Xaml.Data.IValueConverter)(((Uno.UI.ResourceResolverSingleton)Uno.UI.ResourceResolverSingleton.Instance).ResolveResourceStatic("PassThrough", typeof(global::Microsoft.UI.Xaml.Data.IValueConverter), GlobalStaticResources.__ParseContext_)),
             }, this, static (___b, ____this) =>
             {
-                return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_6(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), static (___ctx, __value) =>
+                return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_20(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), static (___ctx, __value) =>
                 {
                     if(___ctx is global::CymeMex.Views.MainPage ___typedCtx)
                     {
-                        global::CymeMex.Views.MainPage.TrySetInstance_xBind_6(___typedCtx, __value);
+                        global::CymeMex.Views.MainPage.TrySetInstance_xBind_20(___typedCtx, __value);
                     }
                 }, new[] { "ViewModel.SelectedDevice" });
             }));
-            ((Uno.UI.ResourceResolverSingleton)Uno.UI.ResourceResolverSingleton.Instance).ApplyResource(_component_2, global::Microsoft.UI.Xaml.FrameworkElement.StyleProperty, "CompactComboBox", isThemeResourceExtension: false, isHotReloadSupported: false, GlobalStaticResources.__ParseContext_);
-            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_2, global::Microsoft.UI.Xaml.UIElement.VisibilityProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
+            ((Uno.UI.ResourceResolverSingleton)Uno.UI.ResourceResolverSingleton.Instance).ApplyResource(_component_61, global::Microsoft.UI.Xaml.FrameworkElement.StyleProperty, "CompactComboBox", isThemeResourceExtension: false, isHotReloadSupported: false, GlobalStaticResources.__ParseContext_);
+            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_61, global::Microsoft.UI.Xaml.UIElement.VisibilityProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
             new global::Microsoft.UI.Xaml.Data.Binding
             {
                 Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneWay,
             }, this, static (___b, ____this) =>
             {
-                return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_7(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), null, new[] { "ViewModel.HasSeveralDevices" });
+                return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_21(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), null, new[] { "ViewModel.HasSeveralDevices" });
             }));
 
-            this._component_3 = new global::Microsoft.UI.Xaml.Controls.Button
+            this._component_62 = new global::Microsoft.UI.Xaml.Controls.Button
             {
             };
-            this._component_3.Click += RemapperIdentify_Click;
-            ((Uno.UI.ResourceResolverSingleton)Uno.UI.ResourceResolverSingleton.Instance).ApplyResource(_component_3, global::Microsoft.UI.Xaml.FrameworkElement.StyleProperty, "CompactButton", isThemeResourceExtension: false, isHotReloadSupported: false, GlobalStaticResources.__ParseContext_);
-            global::Microsoft.UI.Xaml.Controls.ToolTipService.SetToolTip(_component_3, "Blink the Re-Mapper's LEDs for 5 seconds");
-            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_3, global::Microsoft.UI.Xaml.UIElement.VisibilityProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
-            new global::Microsoft.UI.Xaml.Data.Binding
-            {
-                Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneWay,
-                FallbackValue = "Collapsed",
-            }, this, static (___b, ____this) =>
-            {
-                return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_8(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), null, new[] { "ViewModel.SelectedDevice.CanIdentify" });
-            }));
-
-            this._component_4 = new global::Microsoft.UI.Xaml.Controls.Button
-            {
-            };
-            this.__nameScope.RegisterName("SettingsButton", _component_4);
-            SettingsButton = _component_4;
-            this._component_4.Click += RemapperSettings_Click;
-            ((Uno.UI.ResourceResolverSingleton)Uno.UI.ResourceResolverSingleton.Instance).ApplyResource(_component_4, global::Microsoft.UI.Xaml.FrameworkElement.StyleProperty, "CompactButton", isThemeResourceExtension: false, isHotReloadSupported: false, GlobalStaticResources.__ParseContext_);
-            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_4, global::Microsoft.UI.Xaml.UIElement.VisibilityProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
+            this._component_62.Click += RemapperIdentify_Click;
+            ((Uno.UI.ResourceResolverSingleton)Uno.UI.ResourceResolverSingleton.Instance).ApplyResource(_component_62, global::Microsoft.UI.Xaml.FrameworkElement.StyleProperty, "CompactButton", isThemeResourceExtension: false, isHotReloadSupported: false, GlobalStaticResources.__ParseContext_);
+            global::Microsoft.UI.Xaml.Controls.ToolTipService.SetToolTip(_component_62, "Blink the Re-Mapper's LEDs for 5 seconds");
+            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_62, global::Microsoft.UI.Xaml.UIElement.VisibilityProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
             new global::Microsoft.UI.Xaml.Data.Binding
             {
                 Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneWay,
                 FallbackValue = "Collapsed",
             }, this, static (___b, ____this) =>
             {
-                return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_9(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), null, new[] { "ViewModel.SelectedDevice.HasSettings" });
+                return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_22(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), null, new[] { "ViewModel.SelectedDevice.CanIdentify" });
             }));
 
-            this._component_5 = new global::Microsoft.UI.Xaml.Controls.Button
+            this._component_63 = new global::Microsoft.UI.Xaml.Controls.Button
             {
             };
-            this.__nameScope.RegisterName("FirmwareButton", _component_5);
-            FirmwareButton = _component_5;
-            this._component_5.Click += ModuleFirmware_Click;
-            ((Uno.UI.ResourceResolverSingleton)Uno.UI.ResourceResolverSingleton.Instance).ApplyResource(_component_5, global::Microsoft.UI.Xaml.FrameworkElement.StyleProperty, "CompactButton", isThemeResourceExtension: false, isHotReloadSupported: false, GlobalStaticResources.__ParseContext_);
-            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_5, global::Microsoft.UI.Xaml.UIElement.VisibilityProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
+            this.__nameScope.RegisterName("SettingsButton", _component_63);
+            SettingsButton = _component_63;
+            this._component_63.Click += RemapperSettings_Click;
+            ((Uno.UI.ResourceResolverSingleton)Uno.UI.ResourceResolverSingleton.Instance).ApplyResource(_component_63, global::Microsoft.UI.Xaml.FrameworkElement.StyleProperty, "CompactButton", isThemeResourceExtension: false, isHotReloadSupported: false, GlobalStaticResources.__ParseContext_);
+            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_63, global::Microsoft.UI.Xaml.UIElement.VisibilityProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
+            new global::Microsoft.UI.Xaml.Data.Binding
+            {
+                Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneWay,
+                FallbackValue = "Collapsed",
+            }, this, static (___b, ____this) =>
+            {
+                return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_23(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), null, new[] { "ViewModel.SelectedDevice.HasSettings" });
+            }));
+
+            this._component_64 = new global::Microsoft.UI.Xaml.Controls.Button
+            {
+            };
+            this.__nameScope.RegisterName("FirmwareButton", _component_64);
+            FirmwareButton = _component_64;
+            this._component_64.Click += ModuleFirmware_Click;
+            ((Uno.UI.ResourceResolverSingleton)Uno.UI.ResourceResolverSingleton.Instance).ApplyResource(_component_64, global::Microsoft.UI.Xaml.FrameworkElement.StyleProperty, "CompactButton", isThemeResourceExtension: false, isHotReloadSupported: false, GlobalStaticResources.__ParseContext_);
+            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_64, global::Microsoft.UI.Xaml.UIElement.VisibilityProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
             new global::Microsoft.UI.Xaml.Data.Binding
             {
                 Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneWay,
             }, this, static (___b, ____this) =>
             {
-                return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_10(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), null, new[] { "ViewModel.HasSelection" });
+                return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_24(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), null, new[] { "ViewModel.HasSelection" });
             }));
 
-            this._component_6 = new global::Microsoft.UI.Xaml.Controls.Button
+            this._component_65 = new global::Microsoft.UI.Xaml.Controls.Button
             {
             };
-            this._component_6.Click += RefreshDevices_Click;
-            ((Uno.UI.ResourceResolverSingleton)Uno.UI.ResourceResolverSingleton.Instance).ApplyResource(_component_6, global::Microsoft.UI.Xaml.FrameworkElement.StyleProperty, "CompactButton", isThemeResourceExtension: false, isHotReloadSupported: false, GlobalStaticResources.__ParseContext_);
+            this._component_65.Click += RefreshDevices_Click;
+            ((Uno.UI.ResourceResolverSingleton)Uno.UI.ResourceResolverSingleton.Instance).ApplyResource(_component_65, global::Microsoft.UI.Xaml.FrameworkElement.StyleProperty, "CompactButton", isThemeResourceExtension: false, isHotReloadSupported: false, GlobalStaticResources.__ParseContext_);
 
-            this._component_7 = new global::Microsoft.UI.Xaml.Controls.Button
+            this._component_66 = new global::Microsoft.UI.Xaml.Controls.Button
             {
             };
-            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_7, global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase.CommandProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
+            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_66, global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase.CommandProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
             new global::Microsoft.UI.Xaml.Data.Binding
             {
                 Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneTime,
@@ -165,7 +165,7 @@ namespace CymeMex.Views
                     return (t.Item1, (object?)t.Item2);
                 }, null, null);
             }));
-            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_7, global::Microsoft.UI.Xaml.UIElement.VisibilityProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
+            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_66, global::Microsoft.UI.Xaml.UIElement.VisibilityProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
             new global::Microsoft.UI.Xaml.Data.Binding
             {
                 Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneWay,
@@ -174,10 +174,10 @@ namespace CymeMex.Views
                 return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_12(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), null, new[] { "ViewModel.NeedsPortPermission" });
             }));
 
-            this._component_8 = new global::Microsoft.UI.Xaml.Controls.InfoBar
+            this._component_67 = new global::Microsoft.UI.Xaml.Controls.InfoBar
             {
             };
-            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_8, global::Microsoft.UI.Xaml.Controls.InfoBar.IsOpenProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
+            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_67, global::Microsoft.UI.Xaml.Controls.InfoBar.IsOpenProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
             new global::Microsoft.UI.Xaml.Data.Binding
             {
                 Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneWay,
@@ -185,7 +185,7 @@ namespace CymeMex.Views
             {
                 return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_13(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), null, new[] { "ViewModel.HasProblem" });
             }));
-            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_8, global::Microsoft.UI.Xaml.Controls.InfoBar.MessageProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
+            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_67, global::Microsoft.UI.Xaml.Controls.InfoBar.MessageProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
             new global::Microsoft.UI.Xaml.Data.Binding
             {
                 Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneWay,
@@ -197,7 +197,7 @@ namespace CymeMex.Views
             {
             };
             ActInfBar.Click += RemapperClearErrors_Click;
-            this._component_8.ActionButton = ActInfBar;
+            this._component_67.ActionButton = ActInfBar;
         }
     }
 }

@@ -2,7 +2,6 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;
 using Microsoft.UI.Xaml.Media;
-using CymeMex.Controls;
 using CymeMex.ViewModels;
 
 namespace CymeMex.Views;
@@ -112,11 +111,7 @@ public sealed partial class MainPage : Page
     private void WireMappingPane(ListView mappings, Button selectAll, Button selectNone, Button resetAll, Button loadFile, Button saveFile)
     {
         mappings.ItemTemplate = CreateMappingItemTemplate();
-        mappings.SelectionChanged += OnMappingSelectionChanged;
-        selectAll.Click += OnSelectAll;
         selectNone.Click += OnSelectNone;
         resetAll.Click += OnResetAll;
-        loadFile.Click += OnLoadFile;
-        saveFile.Click += OnSaveFile;
     }
 }

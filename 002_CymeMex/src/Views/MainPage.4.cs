@@ -103,7 +103,7 @@ namespace CymeMex.Views
 			testButton.SetBinding(ContentControl.ContentProperty, CreateViewModelBinding("ViewModel.SelectedDevice.Test.StartStopText", BindingMode.OneWay, "Start test"));
 			// With no device selected the fallback leaves the button without a command, so
 			// clicking it does nothing. Its caption falls back to "Start test".
-			testButton.SetBinding(ButtonBase.CommandProperty, CreateViewModelBinding("ViewModel.SelectedDevice.Test.StartStopCommand", BindingMode.OneWay, null));
+			testButton.SetBinding(ButtonBase.CommandProperty, CreateViewModelBinding("ViewModel.SelectedDevice.Test.StartStopCommand", BindingMode.OneWay, (object?)null));
 			ApplyStyle(testButton, "CompactButton");
 		}
 

@@ -16,19 +16,19 @@ namespace CymeMex.Views
 				// showed.
 				global::Microsoft.UI.Xaml.Data.BindingOperations.SetBinding((global::Microsoft.UI.Xaml.DependencyObject)__p1, global::CymeMex.Views.DmxLevelGrid.LevelsProperty, 
 					global::Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(new global::Microsoft.UI.Xaml.Data.Binding() { Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneWay}, __that, 
-						(___b, ___t) => Uno.UI.Xaml.BindingHelper.SetBindingXBindProvider(___b, ___t, ___ctx => (___ctx as global::CymeMex.Views.MainPage) is { } page && global::CymeMex.Views.MainPage.TryGetInstance_xBind_41(page, out var instance) ? (true, instance) : (false, null), null, "ViewModel.SelectedDevice.Monitor.OutputLevels")
+						(___b, ___t) => Uno.UI.Xaml.BindingHelper.SetBindingXBindProvider(___b, ___t, ___ctx => (___ctx as global::CymeMex.Views.MainPage) is { } page && global::CymeMex.Views.MainPage.TryGetInstance_xBind_41(page, out var instance) ? (true, instance) : (false, null), null, new[] { "ViewModel.SelectedDevice.Monitor.OutputLevels" })
 				));
 				// FallbackValue "1" keeps the grid fully opaque when the opacity path cannot be
 				// resolved, so a missing device does not hide the grid.
 				global::Microsoft.UI.Xaml.Data.BindingOperations.SetBinding((global::Microsoft.UI.Xaml.DependencyObject)__p1, global::Microsoft.UI.Xaml.UIElement.OpacityProperty, 
 					global::Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(new global::Microsoft.UI.Xaml.Data.Binding() { Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneWay, FallbackValue = "1"}, __that, 
-						(___b, ___t) => Uno.UI.Xaml.BindingHelper.SetBindingXBindProvider(___b, ___t, ___ctx => (___ctx as global::CymeMex.Views.MainPage) is { } page && global::CymeMex.Views.MainPage.TryGetInstance_xBind_42(page, out var instance) ? (true, instance) : (false, null), null, "ViewModel.SelectedDevice.Monitor.OutputOpacity")
+						(___b, ___t) => Uno.UI.Xaml.BindingHelper.SetBindingXBindProvider(___b, ___t, ___ctx => (___ctx as global::CymeMex.Views.MainPage) is { } page && global::CymeMex.Views.MainPage.TryGetInstance_xBind_42(page, out var instance) ? (true, instance) : (false, null), null, new[] { "ViewModel.SelectedDevice.Monitor.OutputOpacity" })
 				));
 				// IsFlashEnabled is bound by name through the Uno helper rather than by a
 				// dependency property field, and follows Test.IsTesting; the "False" fallback
 				// keeps flashing off when no device is selected.
 				global::Uno.UI.Xaml.BindingHelper.SetBinding((global::Microsoft.UI.Xaml.DependencyObject)__p1, "IsFlashEnabled", global::Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(new global::Microsoft.UI.Xaml.Data.Binding() { Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneWay, FallbackValue = "False" }, __that, 
-					(___b, ___t) => Uno.UI.Xaml.BindingHelper.SetBindingXBindProvider(___b, ___t, ___ctx => (___ctx as global::CymeMex.Views.MainPage) is { } page && global::CymeMex.Views.MainPage.TryGetInstance_xBind_43(page, out var instance) ? (true, instance) : (false, null), null, "ViewModel.SelectedDevice.Test.IsTesting")
+					(___b, ___t) => Uno.UI.Xaml.BindingHelper.SetBindingXBindProvider(___b, ___t, ___ctx => (___ctx as global::CymeMex.Views.MainPage) is { } page && global::CymeMex.Views.MainPage.TryGetInstance_xBind_43(page, out var instance) ? (true, instance) : (false, null), null, new[] { "ViewModel.SelectedDevice.Test.IsTesting" })
 				));
 // The handler holds only a weak reference to the page, so subscribing to the grid's ChannelPressed
 // event does not keep the page alive through the grid.
@@ -60,7 +60,7 @@ __MainPage_7051960b54a7a3b3b8f4d7deff4b0173.__PagΞ0_GriΞ2_GriΞ1_GriΞ1_GriΞ0
 				// when no device or monitor is selected.
 				global::Microsoft.UI.Xaml.Data.BindingOperations.SetBinding((global::Microsoft.UI.Xaml.DependencyObject)__p1, global::Microsoft.UI.Xaml.Controls.TextBlock.TextProperty, 
 					global::Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(new global::Microsoft.UI.Xaml.Data.Binding() { Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneWay, FallbackValue = ""}, __that, 
-						(___b, ___t) => Uno.UI.Xaml.BindingHelper.SetBindingXBindProvider(___b, ___t, ___ctx => (___ctx as global::CymeMex.Views.MainPage) is { } page && global::CymeMex.Views.MainPage.TryGetInstance_xBind_44(page, out var instance) ? (true, instance) : (false, null), null, "ViewModel.SelectedDevice.Monitor.Input2Text")
+						(___b, ___t) => Uno.UI.Xaml.BindingHelper.SetBindingXBindProvider(___b, ___t, ___ctx => (___ctx as global::CymeMex.Views.MainPage) is { } page && global::CymeMex.Views.MainPage.TryGetInstance_xBind_44(page, out var instance) ? (true, instance) : (false, null), null, new[] { "ViewModel.SelectedDevice.Monitor.Input2Text" })
 				));
 				Uno.UI.FrameworkElementHelper.SetBaseUri(__p1, __baseUri_MainPage_7051960b54a7a3b3b8f4d7deff4b0173);
 				__p1.CreationComplete();
@@ -79,14 +79,14 @@ __MainPage_7051960b54a7a3b3b8f4d7deff4b0173.__PagΞ0_GriΞ2_GriΞ1_GriΞ1_GriΞ0
 				// it assumes ViewModel and SelectedDevice are set whenever the page resolves.
 				global::Microsoft.UI.Xaml.Data.BindingOperations.SetBinding((global::Microsoft.UI.Xaml.DependencyObject)__p1, global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase.CommandProperty, 
 					global::Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(new global::Microsoft.UI.Xaml.Data.Binding() { Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneWay, FallbackValue = null}, __that, 
-						(___b, ___t) => Uno.UI.Xaml.BindingHelper.SetBindingXBindProvider(___b, ___t, ___ctx => (___ctx as global::CymeMex.Views.MainPage) is {  } page ? (true, page.ViewModel.SelectedDevice.Test.TogglePaneCommand) : (false, default), null, "ViewModel.SelectedDevice.Test.TogglePaneCommand")
+						(___b, ___t) => Uno.UI.Xaml.BindingHelper.SetBindingXBindProvider(___b, ___t, ___ctx => (___ctx as global::CymeMex.Views.MainPage) is {  } page ? (true, page.ViewModel.SelectedDevice?.Test.TogglePaneCommand) : (false, default), null, new[] { "ViewModel.SelectedDevice.Test.TogglePaneCommand" })
 				));
 				global::Microsoft.UI.Xaml.Automation.AutomationProperties.SetName(__p1, "Open test");
 				// The "Collapsed" fallback hides the open button while ShowsPaneStrip cannot be
 				// resolved, so the test cannot be opened without a selected device.
 				global::Microsoft.UI.Xaml.Data.BindingOperations.SetBinding((global::Microsoft.UI.Xaml.DependencyObject)__p1, global::Microsoft.UI.Xaml.UIElement.VisibilityProperty, 
 					global::Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(new global::Microsoft.UI.Xaml.Data.Binding() { Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneWay, FallbackValue = "Collapsed"}, __that, 
-						(___b, ___t) => Uno.UI.Xaml.BindingHelper.SetBindingXBindProvider(___b, ___t, ___ctx => (___ctx as global::CymeMex.Views.MainPage) is { } page && global::CymeMex.Views.MainPage.TryGetInstance_xBind_46(page, out var instance) ? (true, instance) : (false, null), null, "ViewModel.SelectedDevice.Test.ShowsPaneStrip")
+						(___b, ___t) => Uno.UI.Xaml.BindingHelper.SetBindingXBindProvider(___b, ___t, ___ctx => (___ctx as global::CymeMex.Views.MainPage) is { } page && global::CymeMex.Views.MainPage.TryGetInstance_xBind_46(page, out var instance) ? (true, instance) : (false, null), null, new[] { "ViewModel.SelectedDevice.Test.ShowsPaneStrip" })
 				));
 				global::Microsoft.UI.Xaml.Controls.ToolTipService.SetToolTip(__p1, "Test: freeze the output and send test levels on port B");
 				Uno.UI.FrameworkElementHelper.SetBaseUri(__p1, __baseUri_MainPage_7051960b54a7a3b3b8f4d7deff4b0173);
@@ -160,7 +160,7 @@ Uno.UI.ResourceResolverSingleton.Instance.ApplyResource(__p1, global::Microsoft.
 				__that._component_41 = __p1;
 				global::Microsoft.UI.Xaml.Data.BindingOperations.SetBinding((global::Microsoft.UI.Xaml.DependencyObject)__p1, global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase.CommandProperty, 
 					global::Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(new global::Microsoft.UI.Xaml.Data.Binding() { Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneWay, FallbackValue = null}, __that, 
-						(___b, ___t) => Uno.UI.Xaml.BindingHelper.SetBindingXBindProvider(___b, ___t, ___ctx => (___ctx as global::CymeMex.Views.MainPage) is {  } page ? (true, page.ViewModel.SelectedDevice.Test.TogglePaneCommand) : (false, default), null, "ViewModel.SelectedDevice.Test.TogglePaneCommand")
+						(___b, ___t) => Uno.UI.Xaml.BindingHelper.SetBindingXBindProvider(___b, ___t, ___ctx => (___ctx as global::CymeMex.Views.MainPage) is {  } page ? (true, page.ViewModel.SelectedDevice?.Test.TogglePaneCommand) : (false, default), null, new[] { "ViewModel.SelectedDevice.Test.TogglePaneCommand" })
 				));
 				global::Microsoft.UI.Xaml.Automation.AutomationProperties.SetName(__p1, "Close test");
 				// The tooltip states that closing ends the test, since the close button fires the
@@ -183,7 +183,7 @@ Uno.UI.ResourceResolverSingleton.Instance.ApplyResource(__p1, global::Microsoft.
 				// be resolved.
 				global::Microsoft.UI.Xaml.Data.BindingOperations.SetBinding((global::Microsoft.UI.Xaml.DependencyObject)__p1, global::Microsoft.UI.Xaml.Controls.NumberBox.ValueProperty, 
 					global::Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(new global::Microsoft.UI.Xaml.Data.Binding() { Mode = global::Microsoft.UI.Xaml.Data.BindingMode.TwoWay, FallbackValue = "1"}, __that, 
-						(___b, ___t) => Uno.UI.Xaml.BindingHelper.SetBindingXBindProvider(___b, ___t, ___ctx => (___ctx as global::CymeMex.Views.MainPage) is { } page && global::CymeMex.Views.MainPage.TryGetInstance_xBind_48(page, out var instance) ? (true, instance) : (false, null), (___ctx, __value) => { if (___ctx as global::CymeMex.Views.MainPage is { } page) global::CymeMex.Views.MainPage.TrySetInstance_xBind_48(page, __value); }, "ViewModel.SelectedDevice.Test.FromChannel")
+						(___b, ___t) => Uno.UI.Xaml.BindingHelper.SetBindingXBindProvider(___b, ___t, ___ctx => (___ctx as global::CymeMex.Views.MainPage) is { } page && global::CymeMex.Views.MainPage.TryGetInstance_xBind_48(page, out var instance) ? (true, instance) : (false, null), (___ctx, __value) => { if (___ctx as global::CymeMex.Views.MainPage is { } page) global::CymeMex.Views.MainPage.TrySetInstance_xBind_48(page, __value); }, new[] { "ViewModel.SelectedDevice.Test.FromChannel" })
 				));
 				Uno.UI.FrameworkElementHelper.SetBaseUri(__p1, __baseUri_MainPage_7051960b54a7a3b3b8f4d7deff4b0173);
 				__p1.CreationComplete();
@@ -198,7 +198,7 @@ Uno.UI.ResourceResolverSingleton.Instance.ApplyResource(__p1, global::Microsoft.
 				// to 512.
 				global::Microsoft.UI.Xaml.Data.BindingOperations.SetBinding((global::Microsoft.UI.Xaml.DependencyObject)__p1, global::Microsoft.UI.Xaml.Controls.NumberBox.ValueProperty, 
 					global::Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(new global::Microsoft.UI.Xaml.Data.Binding() { Mode = global::Microsoft.UI.Xaml.Data.BindingMode.TwoWay, FallbackValue = "512"}, __that, 
-						(___b, ___t) => Uno.UI.Xaml.BindingHelper.SetBindingXBindProvider(___b, ___t, ___ctx => (___ctx as global::CymeMex.Views.MainPage) is { } page && global::CymeMex.Views.MainPage.TryGetInstance_xBind_49(page, out var instance) ? (true, instance) : (false, null), (___ctx, __value) => { if (___ctx as global::CymeMex.Views.MainPage is { } page) global::CymeMex.Views.MainPage.TrySetInstance_xBind_49(page, __value); }, "ViewModel.SelectedDevice.Test.ToChannel")
+						(___b, ___t) => Uno.UI.Xaml.BindingHelper.SetBindingXBindProvider(___b, ___t, ___ctx => (___ctx as global::CymeMex.Views.MainPage) is { } page && global::CymeMex.Views.MainPage.TryGetInstance_xBind_49(page, out var instance) ? (true, instance) : (false, null), (___ctx, __value) => { if (___ctx as global::CymeMex.Views.MainPage is { } page) global::CymeMex.Views.MainPage.TrySetInstance_xBind_49(page, __value); }, new[] { "ViewModel.SelectedDevice.Test.ToChannel" })
 				));
 				Uno.UI.FrameworkElementHelper.SetBaseUri(__p1, __baseUri_MainPage_7051960b54a7a3b3b8f4d7deff4b0173);
 				__p1.CreationComplete();
@@ -212,7 +212,7 @@ Uno.UI.ResourceResolverSingleton.Instance.ApplyResource(__p1, global::Microsoft.
 				// full level when the path cannot be resolved.
 				global::Microsoft.UI.Xaml.Data.BindingOperations.SetBinding((global::Microsoft.UI.Xaml.DependencyObject)__p1, global::Microsoft.UI.Xaml.Controls.Primitives.RangeBase.ValueProperty, 
 					global::Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(new global::Microsoft.UI.Xaml.Data.Binding() { Mode = global::Microsoft.UI.Xaml.Data.BindingMode.TwoWay, FallbackValue = "255"}, __that, 
-						(___b, ___t) => Uno.UI.Xaml.BindingHelper.SetBindingXBindProvider(___b, ___t, ___ctx => (___ctx as global::CymeMex.Views.MainPage) is { } page && global::CymeMex.Views.MainPage.TryGetInstance_xBind_50(page, out var instance) ? (true, instance) : (false, null), (___ctx, __value) => { if (___ctx as global::CymeMex.Views.MainPage is { } page) global::CymeMex.Views.MainPage.TrySetInstance_xBind_50(page, __value); }, "ViewModel.SelectedDevice.Test.Level")
+						(___b, ___t) => Uno.UI.Xaml.BindingHelper.SetBindingXBindProvider(___b, ___t, ___ctx => (___ctx as global::CymeMex.Views.MainPage) is { } page && global::CymeMex.Views.MainPage.TryGetInstance_xBind_50(page, out var instance) ? (true, instance) : (false, null), (___ctx, __value) => { if (___ctx as global::CymeMex.Views.MainPage is { } page) global::CymeMex.Views.MainPage.TrySetInstance_xBind_50(page, __value); }, new[] { "ViewModel.SelectedDevice.Test.Level" })
 				));
 				Uno.UI.FrameworkElementHelper.SetBaseUri(__p1, __baseUri_MainPage_7051960b54a7a3b3b8f4d7deff4b0173);
 				__p1.CreationComplete();
@@ -226,7 +226,7 @@ Uno.UI.ResourceResolverSingleton.Instance.ApplyResource(__p1, global::Microsoft.
 				// model's formatted level rather than the raw slider position.
 				global::Microsoft.UI.Xaml.Data.BindingOperations.SetBinding((global::Microsoft.UI.Xaml.DependencyObject)__p1, global::Microsoft.UI.Xaml.Controls.TextBlock.TextProperty, 
 					global::Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(new global::Microsoft.UI.Xaml.Data.Binding() { Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneWay, FallbackValue = ""}, __that, 
-						(___b, ___t) => Uno.UI.Xaml.BindingHelper.SetBindingXBindProvider(___b, ___t, ___ctx => (___ctx as global::CymeMex.Views.MainPage) is { } page && global::CymeMex.Views.MainPage.TryGetInstance_xBind_51(page, out var instance) ? (true, instance) : (false, null), null, "ViewModel.SelectedDevice.Test.LevelText")
+						(___b, ___t) => Uno.UI.Xaml.BindingHelper.SetBindingXBindProvider(___b, ___t, ___ctx => (___ctx as global::CymeMex.Views.MainPage) is { } page && global::CymeMex.Views.MainPage.TryGetInstance_xBind_51(page, out var instance) ? (true, instance) : (false, null), null, new[] { "ViewModel.SelectedDevice.Test.LevelText" })
 				));
 				Uno.UI.FrameworkElementHelper.SetBaseUri(__p1, __baseUri_MainPage_7051960b54a7a3b3b8f4d7deff4b0173);
 				__p1.CreationComplete();
@@ -248,13 +248,13 @@ Uno.UI.ResourceResolverSingleton.Instance.ApplyResource(__p1, global::Microsoft.
 				// selected index arrives.
 				global::Microsoft.UI.Xaml.Data.BindingOperations.SetBinding((global::Microsoft.UI.Xaml.DependencyObject)__p1, global::Microsoft.UI.Xaml.Controls.RadioButtons.ItemsSourceProperty, 
 					global::Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(new global::Microsoft.UI.Xaml.Data.Binding() { Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneWay}, __that, 
-						(___b, ___t) => Uno.UI.Xaml.BindingHelper.SetBindingXBindProvider(___b, ___t, ___ctx => (___ctx as global::CymeMex.Views.MainPage) is { } page && global::CymeMex.Views.MainPage.TryGetInstance_xBind_52(page, out var instance) ? (true, instance) : (false, null), null, "ViewModel.SelectedDevice.Test.Patterns")
+						(___b, ___t) => Uno.UI.Xaml.BindingHelper.SetBindingXBindProvider(___b, ___t, ___ctx => (___ctx as global::CymeMex.Views.MainPage) is { } page && global::CymeMex.Views.MainPage.TryGetInstance_xBind_52(page, out var instance) ? (true, instance) : (false, null), null, new[] { "ViewModel.SelectedDevice.Test.Patterns" })
 				));
 				// The "-1" fallback means no pattern is selected when the path cannot be resolved;
 				// user picks write back to Test.PatternIndex.
 				global::Microsoft.UI.Xaml.Data.BindingOperations.SetBinding((global::Microsoft.UI.Xaml.DependencyObject)__p1, global::Microsoft.UI.Xaml.Controls.RadioButtons.SelectedIndexProperty, 
 					global::Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(new global::Microsoft.UI.Xaml.Data.Binding() { Mode = global::Microsoft.UI.Xaml.Data.BindingMode.TwoWay, FallbackValue = "-1"}, __that, 
-						(___b, ___t) => Uno.UI.Xaml.BindingHelper.SetBindingXBindProvider(___b, ___t, ___ctx => (___ctx as global::CymeMex.Views.MainPage) is { } page && global::CymeMex.Views.MainPage.TryGetInstance_xBind_53(page, out var instance) ? (true, instance) : (false, null), (___ctx, __value) => { if (___ctx as global::CymeMex.Views.MainPage is { } page) global::CymeMex.Views.MainPage.TrySetInstance_xBind_53(page, __value); }, "ViewModel.SelectedDevice.Test.PatternIndex")
+						(___b, ___t) => Uno.UI.Xaml.BindingHelper.SetBindingXBindProvider(___b, ___t, ___ctx => (___ctx as global::CymeMex.Views.MainPage) is { } page && global::CymeMex.Views.MainPage.TryGetInstance_xBind_53(page, out var instance) ? (true, instance) : (false, null), (___ctx, __value) => { if (___ctx as global::CymeMex.Views.MainPage is { } page) global::CymeMex.Views.MainPage.TrySetInstance_xBind_53(page, __value); }, new[] { "ViewModel.SelectedDevice.Test.PatternIndex" })
 				));
 				Uno.UI.FrameworkElementHelper.SetBaseUri(__p1, __baseUri_MainPage_7051960b54a7a3b3b8f4d7deff4b0173);
 				__p1.CreationComplete();

@@ -7,10 +7,6 @@ namespace CymeMex.Views;
 
 public sealed partial class MainPage : Page
 {
-	// One shared settings catalogue, loaded once, on first use.
-	private static readonly Lazy<CymeMex.Device.Firmware.SettingsCatalog> Catalog = new(
-		static () => CymeMex.Device.Firmware.FirmwareServices.SettingsCatalogService.Load());
-
 	/// <summary>
 	/// Fire-and-forget handler: async void, so an exception after the await is not returned to any
 	/// caller.

@@ -119,14 +119,6 @@ namespace CymeMex.Views
             new(() => new global::CymeMex.Device.Activation.ActivationClient(
                 new global::System.Net.Http.HttpClient { Timeout = global::System.TimeSpan.FromSeconds(30) }, null));
         
-        /// <summary>
-        /// Registered once per type at static initialisation with no flags, so no routed events are
-        /// marked as handled by overrides on this page.
-        /// </summary>
-        [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-        private static global::Uno.UI.Xaml.RoutedEventFlag __uno_ImplementedRoutedEvents =
-        global::Uno.UI.Xaml.UIElementGeneratedProxy.RegisterImplementedRoutedEvents(typeof(global::CymeMex.Views.MainPage), global::Uno.UI.Xaml.RoutedEventFlag.None);
-
         [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
         [global::System.Runtime.CompilerServices.CreateNewOnMetadataUpdateAttribute]
         private partial class __MainPage_7051960b54a7a3b3b8f4d7deff4b0173

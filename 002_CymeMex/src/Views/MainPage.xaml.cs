@@ -18,6 +18,7 @@ public sealed partial class MainPage : Page
     {
         ViewModel = viewModel;
         InitializeComponent();
+        BuildTree();
 
         // The ListView binds Editor.Rows but its SelectedItems is the canonical selection;
         // mirror it whenever the selected device changes.

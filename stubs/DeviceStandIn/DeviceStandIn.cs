@@ -43,7 +43,9 @@ public sealed class DeviceStandIn(string link = "/dev/ttyACM0") : IDisposable
         new(8, SettingType.UInt32, 8, 1000000, 12, "Output mark after break (us)"),
     ];
 
-    private readonly byte[] uid = RandomNumberGenerator.GetBytes(8);
+    // The board's unique id follows from its port, so a stand-in started again there is the same
+    // board plugged back in.
+    private readonly byte[] uid = SHA256.HashData(Encoding.UTF8.GetBytes(link))[..8];
     private readonly FrameParser parser = new();
     // Time since the firmware started: the uptime, and the clock of every timer below.
     private readonly Stopwatch clock = new();

@@ -88,25 +88,25 @@ public sealed partial class MainPage : Page
         root.Children.Add(deviceViews);
 
         // Monitor: input levels, digital inputs and outputs, output levels (flashed by a press
-        // while testing).
+        // while testing). A column scrolls sideways, so its texts wrap at the width of a grid.
         parts.ctx(new TextBlock { Text = "Port A", IsParsing = true });
-        parts.cty(new TextBlock { TextWrapping = TextWrapping.Wrap, IsParsing = true });
+        parts.cty(new TextBlock { TextWrapping = TextWrapping.Wrap, MaxWidth = 480, IsParsing = true });
         parts.ctz(new DmxLevelGrid { Columns = 16, IsParsing = true });
         parts.cua(new TextBlock { Text = "Port B", IsParsing = true });
-        parts.cub(new TextBlock { TextWrapping = TextWrapping.Wrap, IsParsing = true });
+        parts.cub(new TextBlock { TextWrapping = TextWrapping.Wrap, MaxWidth = 480, IsParsing = true });
         parts.ApplyOutputLevelsGrid(new DmxLevelGrid { Columns = 16, IsParsing = true });
         parts.ApplyInput2Text(new TextBlock { TextWrapping = TextWrapping.Wrap, IsParsing = true });
         var inputsLabel = CreateFieldLabel();
         inputsLabel.Text = "Digital inputs";
         parts.cto(new() { IsParsing = true });
         parts.ctp(new() { IsParsing = true });
-        parts.ctq(Parsing(Stack(Orientation.Horizontal, inputsLabel, Dot(CreateDigital1Indicator()), Dot(CreateDigital2Indicator()), Dot(_component_22), Dot(_component_23))));
+        parts.ctq(Parsing(Stack(Orientation.Vertical, inputsLabel, Stack(Orientation.Horizontal, Dot(CreateDigital1Indicator()), Dot(CreateDigital2Indicator()), Dot(_component_22), Dot(_component_23)))));
         parts.ctr(new TextBlock { IsParsing = true });
         parts.cts(new() { IsParsing = true });
         parts.ctt(new() { IsParsing = true });
         parts.ctu(new() { IsParsing = true });
         parts.ctv(new() { IsParsing = true });
-        parts.ctw(Parsing(Stack(Orientation.Horizontal, _component_25, Dot(_component_26), Dot(_component_27), Dot(_component_28), Dot(_component_29))));
+        parts.ctw(Parsing(Stack(Orientation.Vertical, _component_25, Stack(Orientation.Horizontal, Dot(_component_26), Dot(_component_27), Dot(_component_28), Dot(_component_29)))));
         // Row 1 under the markup's Input / Mapped / Output headings, in the same columns.
         var levels = new Grid { ColumnSpacing = 12 };
         Grid.SetRow(levels, 1);
@@ -139,9 +139,10 @@ public sealed partial class MainPage : Page
         SetUpRevertButton(revert);
         var save = new Button { Content = "Save to device" };
         SetUpSaveButton(save);
-        var unsaved = new TextBlock { VerticalAlignment = VerticalAlignment.Center };
+        // The unsaved text goes under the commands, where it has the width to wrap.
+        var unsaved = new TextBlock { TextWrapping = TextWrapping.Wrap };
         SetUpUnsavedText(unsaved);
-        mappingView.Children.Add(Stack(Orientation.Horizontal, selectAll, selectNone, resetAll, LoadFileButton, SaveFileButton, revert, save, unsaved));
+        mappingView.Children.Add(Stack(Orientation.Vertical, Stack(Orientation.Horizontal, selectAll, selectNone, resetAll, LoadFileButton, SaveFileButton, revert, save), unsaved));
         mappingView.Children.Add(MappingList);
         var apply = new Button { Content = "Apply to selection" };
         SetUpApplyButton(apply);
@@ -198,12 +199,13 @@ public sealed partial class MainPage : Page
         ConfigureTestingPaneRegion(new Border
         {
             Width = 300,
-            Child = Stack(Orientation.Vertical,
+            // Scrolls, so the message at its foot stays in reach in a low window.
+            Child = new ScrollViewer { Content = Stack(Orientation.Vertical,
                 Stack(Orientation.Horizontal, _component_40, _component_41), _component_46,
                 Row(Field("Channels"), _component_42, Field("to", 2), _component_43),
                 Row(Field("Level"), _component_44, _component_45), _component_50,
                 Stack(Orientation.Horizontal, Field("Digital outputs"), _component_51, _component_52, _component_53, _component_54),
-                _component_55, _component_56, _component_57),
+                _component_55, _component_56, _component_57) },
         });
         Grid.SetRowSpan(_component_58, 2);
         deviceViews.Children.Add(_component_58);

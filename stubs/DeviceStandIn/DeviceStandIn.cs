@@ -206,10 +206,8 @@ public sealed class DeviceStandIn(string link = "/dev/ttyACM0") : IDisposable
             }
             if (!Uf2.IsUf2(image) || BinaryPrimitives.ReadUInt32LittleEndian(image.AsSpan(24)) != image.Length / Uf2.BlockSize)
                 continue;
-            var data = new List<byte>();
-            for (var offset = 0; offset < image.Length; offset += Uf2.BlockSize)
-                data.AddRange(image.AsSpan(offset + 32, (int)Math.Min(BinaryPrimitives.ReadUInt32LittleEndian(image.AsSpan(offset + 16)), 476u)));
-            var text = Encoding.ASCII.GetString(data.ToArray());
+            // The release text is short and sits whole in one block's data, so the image is searched as it is.
+            var text = Encoding.ASCII.GetString(image);
             var at = text.IndexOf("FW-RELEASE=", StringComparison.Ordinal);
             if (at >= 0 && text.IndexOf('\0', at) is var end and > 0)
                 release = text[(at + 11)..end];

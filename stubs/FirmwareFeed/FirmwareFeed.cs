@@ -8,6 +8,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.Json;
+using CymeMex.Device.Firmware;
 
 namespace CymeMex.Stubs;
 
@@ -64,12 +65,12 @@ public sealed class FirmwareFeed : IDisposable
         }
         const int payload = 256;
         var count = data.Length / payload;
-        var image = new byte[count * 512];
+        var image = new byte[count * Uf2.BlockSize];
         for (var i = 0; i < count; i++)
         {
-            var block = image.AsSpan(i * 512, 512);
-            BinaryPrimitives.WriteUInt32LittleEndian(block, 0x0A324655);
-            BinaryPrimitives.WriteUInt32LittleEndian(block[4..], 0x9E5D5157);
+            var block = image.AsSpan(i * Uf2.BlockSize, Uf2.BlockSize);
+            BinaryPrimitives.WriteUInt32LittleEndian(block, Uf2.MagicStart0);
+            BinaryPrimitives.WriteUInt32LittleEndian(block[4..], Uf2.MagicStart1);
             BinaryPrimitives.WriteUInt32LittleEndian(block[8..], 0x2000); // family id present
             BinaryPrimitives.WriteUInt32LittleEndian(block[12..], (uint)(0x10000000 + i * payload));
             BinaryPrimitives.WriteUInt32LittleEndian(block[16..], payload);
@@ -77,7 +78,7 @@ public sealed class FirmwareFeed : IDisposable
             BinaryPrimitives.WriteUInt32LittleEndian(block[24..], (uint)count);
             BinaryPrimitives.WriteUInt32LittleEndian(block[28..], 0xE48BFF59); // RP2350 (Arm)
             data.AsSpan(i * payload, payload).CopyTo(block[32..]);
-            BinaryPrimitives.WriteUInt32LittleEndian(block[508..], 0x0AB16F30);
+            BinaryPrimitives.WriteUInt32LittleEndian(block[508..], Uf2.MagicEnd);
         }
         return image;
     }

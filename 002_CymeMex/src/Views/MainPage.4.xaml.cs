@@ -57,7 +57,7 @@ namespace CymeMex.Views
             // SelectedDevice.
             infoBar.SetBinding(InfoBar.IsOpenProperty, CreateViewModelBinding("ViewModel.HasBootDrive"));
             infoBar.SetBinding(InfoBar.MessageProperty, CreateViewModelBinding("ViewModel.BootDriveText"));
-            infoBar.ActionButton = CreateAccentActionButton(OnBootDriveButtonClick);
+            infoBar.ActionButton = CreateAccentActionButton(OnBootDriveFirmware);
             return infoBar;
         }
 
@@ -69,7 +69,7 @@ namespace CymeMex.Views
             infoBar.SetBinding(InfoBar.IsOpenProperty, CreateViewModelBinding("ViewModel.SelectedDevice.RequiresFirmwareUpdate", "False"));
             infoBar.SetBinding(InfoBar.MessageProperty, CreateViewModelBinding("ViewModel.SelectedDevice.FirmwareUpdateText", ""));
 
-            var button = CreateAccentActionButton(OnFirmwareUpdateButtonClick);
+            var button = CreateAccentActionButton(OnFirmware);
             // The button stays disabled until the device reports it is not activating, including
             // when no device is selected.
             button.SetBinding(Control.IsEnabledProperty, CreateViewModelBinding("ViewModel.SelectedDevice.IsNotActivating", "False"));
@@ -82,7 +82,7 @@ namespace CymeMex.Views
             var infoBar = new InfoBar();
             infoBar.SetBinding(InfoBar.IsOpenProperty, CreateViewModelBinding("ViewModel.SelectedDevice.ShowActivation", "False"));
             infoBar.SetBinding(InfoBar.MessageProperty, CreateViewModelBinding("ViewModel.SelectedDevice.ActivationText", ""));
-            infoBar.ActionButton = CreateAccentActionButton(OnActivateButtonClick);
+            infoBar.ActionButton = CreateAccentActionButton(OnActivate);
             return infoBar;
         }
 
@@ -99,7 +99,7 @@ namespace CymeMex.Views
             // Click is wired as well as the two-way-looking IsChecked binding. The binding is
             // one-way, so the view model's IsMonitorView decides the checked state after each
             // refresh.
-            toggle.Click += OnMonitorViewClick;
+            toggle.Click += OnShowMonitor;
             toggle.SetBinding(ToggleButton.IsCheckedProperty, CreateViewModelBinding("ViewModel.IsMonitorView"));
             return toggle;
         }
@@ -109,7 +109,7 @@ namespace CymeMex.Views
             var toggle = new ToggleButton();
             // The mapping toggle follows the same rule as the monitor toggle: IsMappingView sets
             // the checked state, not the click.
-            toggle.Click += OnMappingViewClick;
+            toggle.Click += OnShowMapping;
             toggle.SetBinding(ToggleButton.IsCheckedProperty, CreateViewModelBinding("ViewModel.IsMappingView"));
             return toggle;
         }

@@ -277,25 +277,12 @@ public sealed partial class MainPage : Page
             part.ApplyXBind();
     }
 
-    private void MappingList_SelectionChanged(object sender, SelectionChangedEventArgs e) => OnMappingSelectionChanged(sender, e);
     private void EditButton_Click(object sender, RoutedEventArgs e) => ViewModel.SelectedDevice?.Editor.ApplyCommand.Execute(null);
-    private void CloseButton_Click(object sender, RoutedEventArgs e) => OnSelectNone(sender, e);
-    private void RemapperIdentify_Click(object sender, RoutedEventArgs e) => OnIdentify(sender, e);
-    private void RemapperSettings_Click(object sender, RoutedEventArgs e) => ShowSettingsDialog();
     private void OnSettings(object sender, RoutedEventArgs e) => ShowSettingsDialog();
-    private void ModuleFirmware_Click(object sender, RoutedEventArgs e) => UpdateDevice();
     private void OnFirmware(object sender, RoutedEventArgs e) => UpdateDevice();
-    private void OnFirmwareUpdateButtonClick(object sender, RoutedEventArgs e) => UpdateDevice();
     private void OnBootDriveFirmware(object sender, RoutedEventArgs e) => ShowFirmwareDialog();
-    private void OnBootDriveButtonClick(object sender, RoutedEventArgs e) => ShowFirmwareDialog();
     private void OnAbout(object sender, RoutedEventArgs e) => ShowAboutDialog();
     private void OnResetAll(object sender, RoutedEventArgs e) => ResetAllChannels();
-    private void OnActivateButtonClick(object sender, RoutedEventArgs e) => OnActivate(sender, e);
-    private void OnMonitorViewClick(object sender, RoutedEventArgs e) => OnShowMonitor(sender, e);
-    private void OnMappingViewClick(object sender, RoutedEventArgs e) => OnShowMapping(sender, e);
-    private void LoadFileButton_Click(object sender, RoutedEventArgs e) => OnLoadFile(sender, e);
-    private void SaveFileButton_Click(object sender, RoutedEventArgs e) => OnSaveFile(sender, e);
-    private void SelectPortsButton_Click(object sender, RoutedEventArgs e) => OnSelectAll(sender, e);
 
     /// <summary>Scans the ports now rather than at the watcher's next round.</summary>
     private async void RefreshDevices_Click(object sender, RoutedEventArgs e) => await ViewModel.Watcher.ScanAsync();

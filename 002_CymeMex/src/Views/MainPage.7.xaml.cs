@@ -89,7 +89,7 @@ namespace CymeMex.Views
         {
             // This button and the file buttons use Click handlers rather than editor commands, so
             // their enabled state is not driven by the editor.
-            button.Click += SelectPortsButton_Click;
+            button.Click += OnSelectAll;
             button.Style = (Style)Resource("CompactButton");
         }
 
@@ -113,7 +113,7 @@ namespace CymeMex.Views
             // that uses the field see the same instance.
             button.Name = "LoadFileButton";
             LoadFileButton = button;
-            button.Click += LoadFileButton_Click;
+            button.Click += OnLoadFile;
             button.Style = (Style)Resource("CompactButton");
         }
 
@@ -121,7 +121,7 @@ namespace CymeMex.Views
         {
             button.Name = "SaveFileButton";
             SaveFileButton = button;
-            button.Click += SaveFileButton_Click;
+            button.Click += OnSaveFile;
             button.Style = (Style)Resource("CompactButton");
         }
 

@@ -204,7 +204,7 @@ public sealed class DeviceStandIn(string link = "/dev/ttyACM0") : IDisposable
             {
                 continue;
             }
-            if (!Uf2.IsUf2(image) || BinaryPrimitives.ReadUInt32LittleEndian(image.AsSpan(24)) != image.Length / Uf2.BlockSize)
+            if (!Uf2.IsUf2(image) || BinaryPrimitives.ReadUInt32LittleEndian(image.AsSpan(24)) != image.Length / 512)
                 continue;
             // The release text is short and sits whole in one block's data, so the image is searched as it is.
             var text = Encoding.ASCII.GetString(image);

@@ -8,7 +8,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.Json;
-using CymeMex.Device.Firmware;
 
 namespace CymeMex.Stubs;
 
@@ -51,7 +50,7 @@ public sealed class FirmwareFeed : IDisposable
     }
 
     /// <summary>
-    /// A UF2 image for the RP2350 in 256-byte blocks whose data carries the release text, and the
+    /// A UF2 image for the RP2350 in 512-byte blocks of 256 data bytes each, whose data carries the release text, and the
     /// licence record's magic "DCLI" when <paramref name="licence"/>.
     /// </summary>
     public static byte[] Image(string release, bool licence)
@@ -64,13 +63,14 @@ public sealed class FirmwareFeed : IDisposable
             "DCLI"u8.CopyTo(data.AsSpan(300));
         }
         const int payload = 256;
+        const int BlockSize = 512;
         var count = data.Length / payload;
-        var image = new byte[count * Uf2.BlockSize];
+        var image = new byte[count * BlockSize];
         for (var i = 0; i < count; i++)
         {
-            var block = image.AsSpan(i * Uf2.BlockSize, Uf2.BlockSize);
-            BinaryPrimitives.WriteUInt32LittleEndian(block, Uf2.MagicStart0);
-            BinaryPrimitives.WriteUInt32LittleEndian(block[4..], Uf2.MagicStart1);
+            var block = image.AsSpan(i * BlockSize, BlockSize);
+            BinaryPrimitives.WriteUInt32LittleEndian(block, 0x0A324655);
+            BinaryPrimitives.WriteUInt32LittleEndian(block[4..], 0x9E5D5157);
             BinaryPrimitives.WriteUInt32LittleEndian(block[8..], 0x2000); // family id present
             BinaryPrimitives.WriteUInt32LittleEndian(block[12..], (uint)(0x10000000 + i * payload));
             BinaryPrimitives.WriteUInt32LittleEndian(block[16..], payload);
@@ -78,7 +78,7 @@ public sealed class FirmwareFeed : IDisposable
             BinaryPrimitives.WriteUInt32LittleEndian(block[24..], (uint)count);
             BinaryPrimitives.WriteUInt32LittleEndian(block[28..], 0xE48BFF59); // RP2350 (Arm)
             data.AsSpan(i * payload, payload).CopyTo(block[32..]);
-            BinaryPrimitives.WriteUInt32LittleEndian(block[508..], Uf2.MagicEnd);
+            BinaryPrimitives.WriteUInt32LittleEndian(block[508..], 0x0AB16F30);
         }
         return image;
     }

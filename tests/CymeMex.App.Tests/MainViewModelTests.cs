@@ -105,14 +105,14 @@ public sealed class MainViewModelTests : StandInTest
     // The catalog takes the feed's address from the environment when it is made, as the app's does.
     private static FirmwareCatalog Catalog(string url)
     {
-        Environment.SetEnvironmentVariable(FirmwareCatalog.FeedVariable, url);
+        Environment.SetEnvironmentVariable("CYMEMEX_FIRMWARE_FEED", url);
         try
         {
             return new FirmwareCatalog(FirmwareCatalog.CreateClient("CymeMex.Tests"));
         }
         finally
         {
-            Environment.SetEnvironmentVariable(FirmwareCatalog.FeedVariable, null);
+            Environment.SetEnvironmentVariable("CYMEMEX_FIRMWARE_FEED", null);
         }
     }
 }

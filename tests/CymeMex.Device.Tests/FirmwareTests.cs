@@ -12,7 +12,7 @@ public class FirmwareTests
     public async Task Catalog_lists_the_feed_as_the_dialog_filters_it_and_downloads_images()
     {
         using var feed = FirmwareFeed.Start();
-        Environment.SetEnvironmentVariable(FirmwareCatalog.FeedVariable, feed.ReleasesUrl);
+        Environment.SetEnvironmentVariable("CYMEMEX_FIRMWARE_FEED", feed.ReleasesUrl);
         try
         {
             var catalog = new FirmwareCatalog(FirmwareCatalog.CreateClient("CymeMex.Tests"));
@@ -30,7 +30,7 @@ public class FirmwareTests
         }
         finally
         {
-            Environment.SetEnvironmentVariable(FirmwareCatalog.FeedVariable, null);
+            Environment.SetEnvironmentVariable("CYMEMEX_FIRMWARE_FEED", null);
         }
     }
 
@@ -113,7 +113,7 @@ public class FirmwareTests
             _ => image,
         };
         // For "end magic" the last block's closing magic is broken, the other blocks stay whole.
-        BinaryPrimitives.WriteUInt32LittleEndian(image.AsSpan(image.Length - 4), fault == "end magic" ? 0u : Uf2.MagicEnd);
+        BinaryPrimitives.WriteUInt32LittleEndian(image.AsSpan(image.Length - 4), fault == "end magic" ? 0u : 0x0AB16F30u);
         var drive = new BootDrive(Path.Combine(Path.GetTempPath(), "no-such-drive"), "RP2350");
         await Assert.ThrowsAsync<InvalidDataException>(() => FirmwareUpdater.CopyAsync(drive, file, "x.uf2"));
     }

@@ -10,10 +10,10 @@ namespace CymeMex.Device.Activation;
 public sealed class ActivationClient(HttpClient http, string? serverUrl)
 {
     /// <summary>The maker's activation server.</summary>
-    public const string DefaultUrl = "https://activation.jalnetec.com/remapper";
+    private const string DefaultUrl = "https://activation.jalnetec.com/remapper";
 
     /// <summary>Overrides <see cref="DefaultUrl"/>; a URL given to the constructor wins over both.</summary>
-    public const string UrlVariable = "CYMEMEX_ACTIVATION_URL";
+    private const string UrlVariable = "CYMEMEX_ACTIVATION_URL";
 
     private readonly string url = serverUrl ?? Environment.GetEnvironmentVariable(UrlVariable) ?? DefaultUrl;
 

@@ -10,10 +10,10 @@ namespace CymeMex.Device.Firmware;
 public sealed class FirmwareCatalog(HttpClient http)
 {
     /// <summary>The release list on the maker's download host.</summary>
-    public const string DefaultFeedUrl = "https://downloads.jalnetec.com/firmware/remapper/releases.json";
+    private const string DefaultFeedUrl = "https://downloads.jalnetec.com/firmware/remapper/releases.json";
 
     /// <summary>Overrides <see cref="DefaultFeedUrl"/>, so runs and tests can use a local feed.</summary>
-    public const string FeedVariable = "CYMEMEX_FIRMWARE_FEED";
+    private const string FeedVariable = "CYMEMEX_FIRMWARE_FEED";
 
     /// <summary>The Board-ID the boot loader of the Re-Mapper's RP2350 (a Pico 2) writes to its drive.</summary>
     private const string BoardId = "RP2350";

@@ -8,10 +8,10 @@ namespace CymeMex.Device.Firmware;
 /// </summary>
 public static class Uf2
 {
-    public const int BlockSize = 512;
-    public const uint MagicStart0 = 0x0A324655;
-    public const uint MagicStart1 = 0x9E5D5157;
-    public const uint MagicEnd = 0x0AB16F30;
+    private const int BlockSize = 512;
+    private const uint MagicStart0 = 0x0A324655;
+    private const uint MagicStart1 = 0x9E5D5157;
+    private const uint MagicEnd = 0x0AB16F30;
 
     /// <summary>At least one whole block, and every block carries the three magic numbers.</summary>
     public static bool IsUf2(ReadOnlySpan<byte> image)

@@ -6,13 +6,12 @@ using CymeMex.Stubs;
 namespace CymeMex.Device.Tests;
 
 /// <summary>Online activation of the device stand-in against the activation stand-in, which always refuses.</summary>
-[Collection(DeviceCollection.Name)]
-public sealed class ActivationTests
+public sealed class ActivationTests : StandInTest
 {
     [Fact]
     public async Task A_refusal_carries_the_servers_reason_and_leaves_the_device_not_activated()
     {
-        using var standIn = new DeviceStandIn(DeviceCollection.NextPort());
+        using var standIn = StandIn();
         using var server = ActivationServer.Start();
         using var device = await RemapperDevice.ConnectAsync(SerialTransport.Open(standIn.Start().Link));
         var client = new ActivationClient(new HttpClient(), server.BaseUrl);

@@ -1,16 +1,24 @@
+using CymeMex.Stubs;
+
 namespace CymeMex.Device.Tests;
 
 /// <summary>
-/// Tests that run the device stand-in (stubs/DeviceStandIn) on a /dev/ttyACM* path. They run one at a
-/// time and apart from the rest, since a DeviceWatcher probes every such path it finds.
+/// Tests that run the device stand-in (stubs/DeviceStandIn) run one at a time. Each links its stand-ins
+/// in a temp folder of its own, with their boot drives there too (the test of the machine's port list
+/// takes one /dev name no device has), so a Re-Mapper or a stand-in on /dev/ttyACM* is left alone.
 /// </summary>
 [CollectionDefinition(Name, DisableParallelization = true)]
 public sealed class DeviceCollection
 {
     public const string Name = "Device";
+}
 
-    private static int last = 40;
+[Collection(DeviceCollection.Name)]
+public abstract class StandInTest : IDisposable
+{
+    protected readonly string Root = Directory.CreateTempSubdirectory("remapper-").FullName;
 
-    /// <summary>A path of its own for each stand-in, away from ttyACM0 where a real device would be.</summary>
-    public static string NextPort() => "/dev/ttyACM" + Interlocked.Increment(ref last);
+    protected DeviceStandIn StandIn(string name = "ttyACM0") => new(Path.Combine(Root, name)) { DriveRoot = Root };
+
+    public void Dispose() => Directory.Delete(Root, true);
 }

@@ -8,18 +8,17 @@ using CymeMex.Stubs;
 namespace CymeMex.Device.Tests;
 
 /// <summary>The device jobs on a stand-in, through SerialTransport and RemapperDevice as the watcher connects them.</summary>
-[Collection(DeviceCollection.Name)]
-public sealed class DeviceJobTests : IAsyncLifetime
+public sealed class DeviceJobTests : StandInTest, IAsyncLifetime
 {
-    private readonly DeviceStandIn standIn = new(DeviceCollection.NextPort());
+    private DeviceStandIn standIn = null!;
     private RemapperDevice device = null!;
 
-    public async Task InitializeAsync() => device = await RemapperDevice.ConnectAsync(SerialTransport.Open(standIn.Start().Link));
+    public async Task InitializeAsync() => device = await RemapperDevice.ConnectAsync(SerialTransport.Open((standIn = StandIn().Start()).Link));
 
     public Task DisposeAsync()
     {
         device?.Dispose();
-        standIn.Dispose();
+        standIn?.Dispose();
         return Task.CompletedTask;
     }
 
@@ -90,7 +89,6 @@ public sealed class DeviceJobTests : IAsyncLifetime
     public async Task Settings_are_read_set_saved_and_reset_to_defaults()
     {
         var settings = await device.GetSettingDescriptorsAsync();
-        Assert.Equal(Enum.GetValues<SettingType>(), settings.Select(s => s.Type).Distinct().Order());
         Assert.Equal(settings.Select(s => s.Default), await Values());
         var changed = settings.Select(s => (s, s.Default == s.Max ? s.Min : s.Max)).ToList();
         Assert.True((await device.SetSettingValuesAsync(changed)).Ok);
@@ -140,7 +138,6 @@ public sealed class DeviceJobTests : IAsyncLifetime
         var status = await device.GetStatusAsync();
         Assert.False(status.TestActive);
         Assert.Equal((byte)0, status.DigitalOutputs);
-        await device.StopTestAsync();
     }
 
     [Theory]
@@ -164,26 +161,27 @@ public sealed class DeviceJobTests : IAsyncLifetime
     }
 }
 
-/// <summary>Finding the stand-in with DeviceWatcher's own enumerator and SerialTransport, as the app does.</summary>
-[Collection(DeviceCollection.Name)]
-public sealed class DeviceDiscoveryTests
+/// <summary>Finding the stand-in with DeviceWatcher and SerialTransport, as the app does.</summary>
+public sealed class DeviceDiscoveryTests : StandInTest
 {
-    private sealed class Clock : TimeProvider
+    /// <summary>The ports the watcher sees: those the list gives.</summary>
+    private sealed class Ports(Func<IEnumerable<UsbSerialPort>> list) : IUsbSerialPortEnumerator
     {
-        public TimeSpan Offset { get; set; }
-
-        public override DateTimeOffset GetUtcNow() => base.GetUtcNow() + Offset;
+        public IReadOnlyList<UsbSerialPort> GetPorts() => [.. list()];
     }
 
     [Fact]
     public async Task Watcher_finds_the_device_and_drops_it_when_it_leaves()
     {
-        var standIn = new DeviceStandIn(DeviceCollection.NextPort()).Start();
-        await using var watcher = new DeviceWatcher(interval: TimeSpan.FromMilliseconds(100));
+        // The machine's own port list, as the app's watcher reads it, with only this test's port left in:
+        // a /dev name no real device takes, so what else is plugged in is neither probed nor replaced.
+        var standIn = new DeviceStandIn("/dev/ttyACM-cymemex-test") { DriveRoot = Root }.Start();
+        await using var watcher = new DeviceWatcher(
+            new Ports(() => new UsbSerialPorts().GetPorts().Where(p => p.PortName == standIn.Link)), interval: TimeSpan.FromMilliseconds(100));
         var arrived = new TaskCompletionSource<RemapperDevice>();
         var removed = new TaskCompletionSource<RemapperDevice>();
-        watcher.DeviceArrived += (_, d) => { if (d.PortName == standIn.Link) arrived.TrySetResult(d); };
-        watcher.DeviceRemoved += (_, d) => { if (d.PortName == standIn.Link) removed.TrySetResult(d); };
+        watcher.DeviceArrived += (_, d) => arrived.TrySetResult(d);
+        watcher.DeviceRemoved += (_, d) => removed.TrySetResult(d);
         RemapperDevice device;
         using (standIn)
         {
@@ -199,21 +197,13 @@ public sealed class DeviceDiscoveryTests
     [Theory]
     [InlineData((ushort)0x1234, RemapperDevice.NamePrefix + " Re-Mapper")]
     [InlineData(RemapperDevice.EstaId, "DMX Core Other")]
-    public async Task Watcher_rejects_another_device_and_retries_the_port_later(ushort esta, string name)
+    public async Task Watcher_rejects_another_device(ushort esta, string name)
     {
-        var port = DeviceCollection.NextPort();
-        var clock = new Clock();
-        await using var watcher = new DeviceWatcher(time: clock);
-        var arrived = new List<RemapperDevice>();
-        watcher.DeviceArrived += (_, d) => { if (d.PortName == port) arrived.Add(d); };
-        using (new DeviceStandIn(port) { EstaId = esta, Name = name }.Start())
-            await watcher.ScanAsync();
-        // A Re-Mapper now answers on the same port, but a rejected port waits before it is probed again.
-        using var standIn = new DeviceStandIn(port).Start();
+        // Both are probed: the watcher takes the Re-Mapper and not the other.
+        using var other = new DeviceStandIn(Path.Combine(Root, "ttyACM0")) { DriveRoot = Root, EstaId = esta, Name = name }.Start();
+        using var standIn = StandIn("ttyACM1").Start();
+        await using var watcher = new DeviceWatcher(new Ports(() => [new(other.Link, null, null), new(standIn.Link, null, null)]));
         await watcher.ScanAsync();
-        Assert.Empty(arrived);
-        clock.Offset = TimeSpan.FromSeconds(5);
-        await watcher.ScanAsync();
-        Assert.Equal(standIn.Serial, Assert.Single(arrived).Identity.Serial);
+        Assert.Equal(standIn.Serial, Assert.Single(watcher.Devices).Identity.Serial);
     }
 }

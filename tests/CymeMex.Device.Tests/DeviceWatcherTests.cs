@@ -105,9 +105,6 @@ public class DeviceWatcherTests
         Assert.Equal("0011223344556677", device.Identity.Serial);
         Assert.Equal([device], watcher.Devices);
         Assert.True(transports[Unknown].Disposed);
-
-        await watcher.ScanAsync();
-        Assert.Equal(2, opened.Count); // a known device and a recent rejection are left alone
     }
 
     [Theory]

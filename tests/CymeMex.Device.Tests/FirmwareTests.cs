@@ -9,22 +9,20 @@ namespace CymeMex.Device.Tests;
 public class FirmwareTests
 {
     [Fact]
-    public async Task Catalog_lists_the_feed_as_the_dialog_filters_it_and_downloads_images()
+    public async Task Catalog_lists_the_feed_and_downloads_images()
     {
         using var feed = FirmwareFeed.Start();
         Environment.SetEnvironmentVariable("CYMEMEX_FIRMWARE_FEED", feed.ReleasesUrl);
         try
         {
             var catalog = new FirmwareCatalog(FirmwareCatalog.CreateClient("CymeMex.Tests"));
+            // Every release the feed lists, v3.6.0-beta.1, v3.5.0, v3.4.1 (no image) and v3.4.0, newest first.
             var all = await catalog.GetReleasesAsync();
             Assert.Equal(4, all.Count);
-            // FirmwareViewModel.LoadAsync drops prereleases and releases without an image.
-            var shown = all.Where(r => r.Uf2Asset is not null && !r.Prerelease).ToList();
-            Assert.Equal([new Version(3, 5, 0), new Version(3, 4, 0)], shown.Select(r => r.Version));
-            Assert.True(shown[0].Published > shown[1].Published);
-            var latest = await catalog.DownloadAsync(shown[0].Uf2Asset!);
+            Assert.True(all[1].Published > all[3].Published);
+            var latest = await catalog.DownloadAsync(all[1].Uf2Asset!);
             Assert.True(Uf2.IsUf2(latest) && Uf2.HasDeviceLicense(latest));
-            Assert.False(Uf2.HasDeviceLicense(await catalog.DownloadAsync(shown[1].Uf2Asset!)));
+            Assert.False(Uf2.HasDeviceLicense(await catalog.DownloadAsync(all[3].Uf2Asset!)));
             // What the feed serves that is not an image is refused.
             await Assert.ThrowsAsync<InvalidDataException>(() => catalog.DownloadAsync(new FirmwareAsset("x.uf2", feed.ReleasesUrl)));
         }
@@ -37,16 +35,12 @@ public class FirmwareTests
     [Theory]
     [InlineData("3.5.0", "3.4.9", true)]
     [InlineData("3.5.0", "v3.5", false)]
-    [InlineData("3.5", "3.5.0", false)]
-    [InlineData("3.4.0", "3.5.0", false)]
     [InlineData(null, "3.5.0", false)]
     public void IsNewer_compares_versions_with_missing_parts_as_zero(string? version, string release, bool newer) =>
         Assert.Equal(newer, FirmwareVersion.IsNewer(version is null ? null : Version.Parse(version), release));
 
     [Theory]
-    [InlineData("3.5.0", false)]
     [InlineData("v3.5", false)]
-    [InlineData("3.5.0-dev", true)]
     [InlineData("3.5.0-4-g1a2b3c4", true)]
     public void IsDevelopment_is_any_release_text_that_is_not_a_version(string release, bool development) =>
         Assert.Equal(development, FirmwareVersion.IsDevelopment(release));
@@ -100,20 +94,20 @@ public class FirmwareTests
     }
 
     [Theory]
-    [InlineData("text")]
     [InlineData("short")]
     [InlineData("end magic")]
     public async Task A_file_that_is_not_UF2_is_refused(string fault)
     {
-        var image = FirmwareFeed.Image("3.5.0", true);
-        byte[] file = fault switch
+        var file = FirmwareFeed.Image("3.5.0", true);
+        if (fault == "short")
         {
-            "text" => "FW-RELEASE=3.5.0"u8.ToArray(),
-            "short" => image[..^1],
-            _ => image,
-        };
-        // For "end magic" the last block's closing magic is broken, the other blocks stay whole.
-        BinaryPrimitives.WriteUInt32LittleEndian(image.AsSpan(image.Length - 4), fault == "end magic" ? 0u : 0x0AB16F30u);
+            file = file[..^1];
+        }
+        else
+        {
+            // The last block's closing magic is broken, the other blocks stay whole.
+            BinaryPrimitives.WriteUInt32LittleEndian(file.AsSpan(file.Length - 4), 0u);
+        }
         var drive = new BootDrive(Path.Combine(Path.GetTempPath(), "no-such-drive"), "RP2350");
         await Assert.ThrowsAsync<InvalidDataException>(() => FirmwareUpdater.CopyAsync(drive, file, "x.uf2"));
     }

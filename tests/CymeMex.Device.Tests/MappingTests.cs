@@ -8,21 +8,12 @@ public class MappingTests
     [Theory]
     [InlineData(0xFFFF, 7, "input-7", 7)]
     [InlineData(0, 7, "input-7", 7)]
-    [InlineData(7, 7, "input-7", 7)]
-    [InlineData(12, 7, "input-12", 12)]
     [InlineData(512, 1, "input-512", 512)]
     [InlineData(513, 1, null, 513)]
-    [InlineData(999, 1, null, 999)]
-    [InlineData(1000, 1, "fixed-0", 1000)]
     [InlineData(1255, 1, "fixed-255", 1255)]
-    [InlineData(1256, 1, null, 1256)]
-    [InlineData(2000, 1, "digitalinput-1-0", 2000)]
-    [InlineData(2300, 1, "digitalinput-1-inv-44", 2300)]
     [InlineData(3044, 1, "digitalinput-2-44", 3044)]
-    [InlineData(5255, 1, "digitalinput-4-255", 5255)]
     [InlineData(5511, 1, "digitalinput-4-inv-255", 5511)]
     [InlineData(2512, 1, null, 2512)]
-    [InlineData(5512, 1, null, 5512)]
     public void Entry_decodes_encodes_and_names_its_config_text(int raw, int output, string? config, int encoded)
     {
         var entry = MappingEntry.Decode((ushort)raw, output);

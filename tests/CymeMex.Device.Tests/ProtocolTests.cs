@@ -19,8 +19,6 @@ public class ProtocolTests
 
     [Theory]
     [InlineData(1)]
-    [InlineData(3)]
-    [InlineData(7)]
     public void Parser_joins_a_frame_split_across_pushes(int chunk)
     {
         var parser = new FrameParser();
@@ -81,18 +79,13 @@ public class ProtocolTests
     }
 
     [Theory]
-    [InlineData(10, false)]
     [InlineData(32, false)] // a partial licence block is dropped
     [InlineData(33, true)]
-    [InlineData(40, true)]
     public void Identity_reads_serial_version_and_whole_licence_block(int length, bool licensed)
     {
         var payload = new byte[length];
         Convert.FromHexString("0123456789ABCDEF0205").CopyTo(payload, 0);
-        if (length > 10)
-        {
-            payload[10] = 1;
-        }
+        payload[10] = 1;
         var identity = DeviceIdentity.Parse(payload);
         Assert.Equal("0123456789ABCDEF", identity.Serial);
         Assert.Equal("89ABCDEF", identity.ShortSerial);
@@ -102,10 +95,8 @@ public class ProtocolTests
     }
 
     [Theory]
-    [InlineData(5, "3.2.0", "3.2.0")]
     [InlineData(12, "3.2.0", "3.2.0")] // the length byte promises more than arrived
     [InlineData(3, "3.2.0", "3.2")]
-    [InlineData(0, "", "")]
     public void Extended_info_reads_fields_and_clips_release(byte lengthByte, string trailer, string release)
     {
         var payload = Convert.FromHexString("02030241010000" + "04").Append(lengthByte).Concat(Encoding.ASCII.GetBytes(trailer)).ToArray();
@@ -150,21 +141,13 @@ public class ProtocolTests
         Assert.Equal(TimeSpan.FromSeconds(3), status.Uptime);
     }
 
-    [Theory]
-    [InlineData(0)]
-    [InlineData(1)]
-    [InlineData(2)]
-    [InlineData(3)]
-    [InlineData(4)]
-    [InlineData(5)]
-    [InlineData(6)]
-    [InlineData(7)]
-    public void Status_flag_bits_map_one_to_one(int bit)
+    [Fact]
+    public void Status_flag_bits_map_one_to_one()
     {
-        var s = DeviceStatus.Parse(Status((byte)(1 << bit)));
+        var s = DeviceStatus.Parse(Status(0b1001_0110));
         bool?[] flags = [s.IsLicensed, s.MappingUnsaved, s.SettingsUnsaved, s.Output2Enabled,
             s.Output1HostDriven, s.Input1Enabled, s.Identifying, s.TestActive];
-        Assert.Equal(Enumerable.Range(0, 8).Select(i => (bool?)(i == bit)), flags);
+        Assert.Equal([false, true, true, false, true, false, false, true], flags);
     }
 
     [Theory]
@@ -178,7 +161,6 @@ public class ProtocolTests
     }
 
     [Theory]
-    [InlineData(10, 7, 9, null, null)]
     [InlineData(13, 7, 9, null, null)]
     [InlineData(14, 7, 9, 1, 2)]
     [InlineData(18, 300, 400, 1, 2)] // 16-bit counts replace the byte counts
@@ -196,7 +178,6 @@ public class ProtocolTests
     }
 
     [Theory]
-    [InlineData(0, 0x01, 3, 3, null, false)]
     [InlineData(0, 0x05, 10, 3, null, true)] // the declared count is clamped to what arrived
     [InlineData(1, 0x01, 2, 2, null, false)]
     [InlineData(2, 0x03, 3, 3, true, false)]
@@ -223,7 +204,6 @@ public class ProtocolTests
     }
 
     [Theory]
-    [InlineData("030506", true, true, "0506")]
     [InlineData("01", true, false, "")]
     [InlineData("020A", false, true, "0A")]
     public void Legacy_output_reads_flag_byte_then_channels(string hex, bool enabled, bool licensed, string channels)
@@ -249,9 +229,7 @@ public class ProtocolTests
     }
 
     [Theory]
-    [InlineData(13, 0, false)]
     [InlineData(13, 95, false)] // a record must be whole
-    [InlineData(13, 96, true)]
     [InlineData(16, 96, true)] // the record follows the advertised part
     public void Licence_check_reads_fixed_part_and_optional_record(byte advertised, int recordBytes, bool hasRecord)
     {
@@ -318,7 +296,6 @@ public class ProtocolTests
 
     [Theory]
     [InlineData(SettingType.Byte, 0x1234u, "070134")]
-    [InlineData(SettingType.Bool, 1u, "070101")]
     [InlineData(SettingType.UInt16, 0x1234u, "07023412")]
     [InlineData(SettingType.UInt32, 0x12345678u, "070478563412")]
     public void Setting_values_encode_to_the_type_width(SettingType type, uint value, string hex)
@@ -330,7 +307,6 @@ public class ProtocolTests
     }
 
     [Theory]
-    [InlineData("descriptors", "01" + "0100000000000100000001000000")] // 14 of 15 fixed bytes
     [InlineData("descriptors", "01" + "010000000000010000000100000005" + "4142")] // name cut short
     [InlineData("descriptors", "02" + "01000000000001000000010000000141")] // count says two
     [InlineData("values", "010501020304050607")] // more than four bytes

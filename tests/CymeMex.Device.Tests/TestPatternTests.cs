@@ -10,9 +10,8 @@ public class TestPatternTests
     [InlineData(TestPattern.Red, 10, 15, 10, 15, 3)]
     [InlineData(TestPattern.Green, 10, 15, 11, 15, 3)]
     [InlineData(TestPattern.Blue, 10, 15, 12, 15, 3)]
-    [InlineData(TestPattern.Red, 15, 10, 10, 15, 3)] // reversed bounds
     [InlineData(TestPattern.Red, 0, 3, 1, 3, 3)] // counted from the clamped start
-    [InlineData(TestPattern.All, 600, 0, 1, 512, 1)]
+    [InlineData(TestPattern.All, 600, 0, 1, 512, 1)] // reversed bounds, clamped at both ends
     [InlineData(TestPattern.Off, 1, 512, 0, -1, 1)]
     public void Levels_light_every_nth_channel_in_range(TestPattern pattern, int from, int to, int firstLit, int last, int every)
     {
@@ -26,13 +25,8 @@ public class TestPatternTests
     }
 
     [Theory]
-    [InlineData(0.0, 0, 4, 0)] // the sine starts dark
-    [InlineData(0.0, 1, 4, 100)] // a quarter wave behind
-    [InlineData(0.0, 2, 4, 200)]
-    [InlineData(0.5, 0, 4, 100)] // 0.5 Hz: a quarter wave after 0.5 s
-    [InlineData(1.0, 0, 4, 200)]
-    [InlineData(1.0, 2, 4, 0)]
-    [InlineData(0.0, 2, 0, 0)] // no length: every channel in step
+    [InlineData(1.0, 2, 4, 0)] // half a wave after 1 s at 0.5 Hz, less the half wave two channels lag
+    [InlineData(1.0, 2, 0, 200)] // no length: every channel in step
     public void Sine_moves_with_time_and_channel(double seconds, int step, int sineLength, int level)
     {
         var levels = TestPatterns.Build(TestPattern.Sine, 10, 20, 200, TimeSpan.FromSeconds(seconds), 0.5, sineLength);

@@ -9,7 +9,7 @@ internal static class MainWindowSetup
 {
     // Default window size, in logical units (DIPs) at 1× DPI scaling. Actual pixel size scales
     // with the display.
-    private const int WindowLogicalWidth = 1240;
+    private const int WindowLogicalWidth = 1080;
     private const int WindowLogicalHeight = 680;
     private const int WindowMinWidth = 800;
     private const int WindowMinHeight = 600;
@@ -103,7 +103,7 @@ internal static class MainWindowSetup
     }
 
     /// <summary>
-    /// Width and height are scaled by the display factor, so at 2× the default becomes 2480×1360
+    /// Width and height are scaled by the display factor, so at 2× the default becomes 2160×1360
     /// pixels. heightFactor scales the height only.
     /// </summary>
     private static void Resize(Window window, double heightFactor = 1)

@@ -6,7 +6,7 @@ set -euo pipefail
 cd "$(dirname "$0")/.."
 [ -f stubs/ptyshim/bin/ptyshim.so ] || sh stubs/ptyshim/build.sh
 for project in 002_CymeMex/src/CymeMex.csproj stubs/FirmwareFeed stubs/ActivationServer; do
-  dotnet build -v q -nologo "$project" >/dev/null
+  dotnet build -v q -nologo -clp:ErrorsOnly "$project"
 done
 dotnet stubs/FirmwareFeed/bin/Debug/net10.0/FirmwareFeed.dll 8781 & feed=$!
 dotnet stubs/ActivationServer/bin/Debug/net10.0/ActivationServer.dll 8790 & activation=$!

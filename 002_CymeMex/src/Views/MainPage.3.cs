@@ -96,7 +96,6 @@ namespace CymeMex.Views
             this._component_62 = new global::Microsoft.UI.Xaml.Controls.Button
             {
             };
-            this._component_62.Click += OnIdentify;
             ((Uno.UI.ResourceResolverSingleton)Uno.UI.ResourceResolverSingleton.Instance).ApplyResource(_component_62, global::Microsoft.UI.Xaml.FrameworkElement.StyleProperty, "CompactButton", isThemeResourceExtension: false, isHotReloadSupported: false, GlobalStaticResources.__ParseContext_);
             global::Microsoft.UI.Xaml.Controls.ToolTipService.SetToolTip(_component_62, "Blink the Re-Mapper's LEDs for 5 seconds");
             Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_62, global::Microsoft.UI.Xaml.UIElement.VisibilityProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
@@ -114,7 +113,6 @@ namespace CymeMex.Views
             };
             this.__nameScope.RegisterName("SettingsButton", _component_63);
             SettingsButton = _component_63;
-            this._component_63.Click += OnSettings;
             ((Uno.UI.ResourceResolverSingleton)Uno.UI.ResourceResolverSingleton.Instance).ApplyResource(_component_63, global::Microsoft.UI.Xaml.FrameworkElement.StyleProperty, "CompactButton", isThemeResourceExtension: false, isHotReloadSupported: false, GlobalStaticResources.__ParseContext_);
             Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_63, global::Microsoft.UI.Xaml.UIElement.VisibilityProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
             new global::Microsoft.UI.Xaml.Data.Binding
@@ -131,7 +129,6 @@ namespace CymeMex.Views
             };
             this.__nameScope.RegisterName("FirmwareButton", _component_64);
             FirmwareButton = _component_64;
-            this._component_64.Click += OnFirmware;
             ((Uno.UI.ResourceResolverSingleton)Uno.UI.ResourceResolverSingleton.Instance).ApplyResource(_component_64, global::Microsoft.UI.Xaml.FrameworkElement.StyleProperty, "CompactButton", isThemeResourceExtension: false, isHotReloadSupported: false, GlobalStaticResources.__ParseContext_);
             Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_64, global::Microsoft.UI.Xaml.UIElement.VisibilityProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
             new global::Microsoft.UI.Xaml.Data.Binding

@@ -110,8 +110,12 @@ public sealed partial class MainPage : Page
     /// Mapping list, selection and reset buttons, and the file buttons of the mapping tab.
     private void WireMappingPane(ListView mappings, Button selectAll, Button selectNone, Button resetAll, Button loadFile, Button saveFile)
     {
-        mappings.ItemTemplate = CreateMappingItemTemplate();
+        mappings.ItemTemplate = MappingRowTemplate;
+        mappings.SelectionChanged += OnMappingSelectionChanged;
+        selectAll.Click += OnSelectAll;
         selectNone.Click += OnSelectNone;
         resetAll.Click += OnResetAll;
+        loadFile.Click += OnLoadFile;
+        saveFile.Click += OnSaveFile;
     }
 }

@@ -75,8 +75,8 @@ __MainPage_7051960b54a7a3b3b8f4d7deff4b0173.__PagΞ0_GriΞ2_GriΞ1_GriΞ1_GriΞ0
 				__that._component_38 = __p1;
 				global::Microsoft.UI.Xaml.Controls.Grid.SetColumn(__p1, 1);
 				// Unlike the other bindings, this provider reads
-				// page.ViewModel.SelectedDevice.Test directly without a TryGetInstance guard, so
-				// it assumes ViewModel and SelectedDevice are set whenever the page resolves.
+				// page.ViewModel.SelectedDevice?.Test directly rather than through a TryGetInstance
+				// helper; with no device selected it gives no command.
 				global::Microsoft.UI.Xaml.Data.BindingOperations.SetBinding((global::Microsoft.UI.Xaml.DependencyObject)__p1, global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase.CommandProperty, 
 					global::Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(new global::Microsoft.UI.Xaml.Data.Binding() { Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneWay, FallbackValue = null}, __that, 
 						(___b, ___t) => Uno.UI.Xaml.BindingHelper.SetBindingXBindProvider(___b, ___t, ___ctx => (___ctx as global::CymeMex.Views.MainPage) is {  } page ? (true, page.ViewModel.SelectedDevice?.Test.TogglePaneCommand) : (false, default), null, new[] { "ViewModel.SelectedDevice.Test.TogglePaneCommand" })

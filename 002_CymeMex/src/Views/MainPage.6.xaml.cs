@@ -1,7 +1,9 @@
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;
+using Microsoft.Extensions.Logging;
 using Uno.UI.Xaml;
+using CymeMex.Device;
 
 namespace CymeMex.Views;
 
@@ -33,7 +35,7 @@ public sealed partial class MainPage : Page
         var update = new Button();
         ApplyUpdateButton(update);
         var about = new Button { Content = "About", Style = _component_65.Style };
-        about.Click += OnAbout;
+        WireHeaderButtons(_component_62, SettingsButton, FirmwareButton, about);
         _component_61.DisplayMemberPath = nameof(ViewModels.DeviceViewModel.Title);
         _component_62.Content = "Identify";
         SettingsButton.Content = "Settings";
@@ -133,8 +135,6 @@ public sealed partial class MainPage : Page
         SetUpSaveFileButton(new Button { Content = "Save file…" });
         MappingList.SelectionMode = ListViewSelectionMode.Extended;
         WireMappingPane(MappingList, selectAll, selectNone, resetAll, LoadFileButton, SaveFileButton);
-        // The bound row template: a row's marks follow its edits, which the plain one above does not.
-        MappingList.ItemTemplate = MappingRowTemplate;
         var revert = new Button { Content = "Revert" };
         SetUpRevertButton(revert);
         var save = new Button { Content = "Save to device" };
@@ -277,15 +277,33 @@ public sealed partial class MainPage : Page
             part.ApplyXBind();
     }
 
-    private void EditButton_Click(object sender, RoutedEventArgs e) => ViewModel.SelectedDevice?.Editor.ApplyCommand.Execute(null);
+    private void EditButton_Click(object sender, RoutedEventArgs e)
+    {
+        var apply = ViewModel.SelectedDevice?.Editor.ApplyCommand;
+        if (apply?.CanExecute(null) == true)
+            apply.Execute(null);
+    }
     private void OnSettings(object sender, RoutedEventArgs e) => ShowSettingsDialog();
     private void OnFirmware(object sender, RoutedEventArgs e) => UpdateDevice();
     private void OnBootDriveFirmware(object sender, RoutedEventArgs e) => ShowFirmwareDialog();
     private void OnAbout(object sender, RoutedEventArgs e) => ShowAboutDialog();
     private void OnResetAll(object sender, RoutedEventArgs e) => ResetAllChannels();
 
-    /// <summary>Scans the ports now rather than at the watcher's next round.</summary>
-    private async void RefreshDevices_Click(object sender, RoutedEventArgs e) => await ViewModel.Watcher.ScanAsync();
+    /// <summary>
+    /// Scans the ports now rather than at the watcher's next round. A failed scan is logged, as
+    /// the watcher's own loop does, since an exception here would end the app.
+    /// </summary>
+    private async void RefreshDevices_Click(object sender, RoutedEventArgs e)
+    {
+        try
+        {
+            await ViewModel.Watcher.ScanAsync();
+        }
+        catch (Exception ex)
+        {
+            AppLog.For<MainPage>().LogWarning(ex, "Device scan failed");
+        }
+    }
 
     private void RemapperClearErrors_Click(object sender, RoutedEventArgs e) => ViewModel.Problem = null;
 }

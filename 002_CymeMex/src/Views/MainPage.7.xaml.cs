@@ -89,7 +89,6 @@ namespace CymeMex.Views
         {
             // This button and the file buttons use Click handlers rather than editor commands, so
             // their enabled state is not driven by the editor.
-            button.Click += OnSelectAll;
             button.Style = (Style)Resource("CompactButton");
         }
 
@@ -113,7 +112,6 @@ namespace CymeMex.Views
             // that uses the field see the same instance.
             button.Name = "LoadFileButton";
             LoadFileButton = button;
-            button.Click += OnLoadFile;
             button.Style = (Style)Resource("CompactButton");
         }
 
@@ -121,7 +119,6 @@ namespace CymeMex.Views
         {
             button.Name = "SaveFileButton";
             SaveFileButton = button;
-            button.Click += OnSaveFile;
             button.Style = (Style)Resource("CompactButton");
         }
 

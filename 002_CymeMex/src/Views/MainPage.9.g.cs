@@ -429,6 +429,16 @@ namespace CymeMex.Views
 			sub1.PatternIndex = (int)global::Microsoft.UI.Xaml.Markup.XamlBindingHelper.ConvertValue(typeof(int), __value);
 			return true;
 		}
+
+		private sealed class DataTemplate(global::System.Func<global::Microsoft.UI.Xaml.UIElement> build)
+		{
+			private readonly global::System.Func<global::Microsoft.UI.Xaml.UIElement> build = build;
+
+			// Uno 7 makes a code-built template only through MarkupHelper; the page's kept
+			// "new DataTemplate(build)" converts to one where a template is wanted.
+			public static implicit operator global::Microsoft.UI.Xaml.DataTemplate(DataTemplate template)
+				=> global::Uno.UI.Helpers.MarkupHelper.CreateDataTemplate(null!, (_, _) => template.build());
+		}
 	}
 
 	internal static class MainPage_7051960b54a7a3b3b8f4d7deff4b0173XamlApplyExtensions
@@ -444,22 +454,12 @@ namespace CymeMex.Views
 	}
 
 	/// <summary>
-	/// Uno 7 has SetBindingXBindProvider and the one-argument DataTemplate constructor in other
-	/// forms; these give the page's kept calls the forms they are written in.
+	/// Uno 7 has SetBindingXBindProvider in another form; this gives the page's kept calls the
+	/// form they are written in.
 	/// </summary>
 	internal static class XBindBindingExtensions
 	{
 		public static global::Microsoft.UI.Xaml.Data.Binding SetBindingXBindProvider(this global::Microsoft.UI.Xaml.Data.Binding binding, object target, global::System.Func<object, (bool, object?)> getter, global::System.Action<object, object?>? setter, string[]? propertyPaths)
 			=> global::Uno.UI.Xaml.BindingHelper.SetBindingXBindProvider(binding, target, getter!, setter!, propertyPaths!);
-	}
-
-	public sealed class DataTemplate(global::System.Func<global::Microsoft.UI.Xaml.UIElement> build)
-	{
-		private readonly global::System.Func<global::Microsoft.UI.Xaml.UIElement> build = build;
-
-		// Uno 7 makes a code-built template only through MarkupHelper; the page's kept
-		// "new DataTemplate(build)" converts to one where a template is wanted.
-		public static implicit operator global::Microsoft.UI.Xaml.DataTemplate(DataTemplate template)
-			=> global::Uno.UI.Helpers.MarkupHelper.CreateDataTemplate(null!, (_, _) => template.build());
 	}
 }

@@ -171,6 +171,9 @@ public class ProtocolTests
         Assert.False(status.IsExtended);
         Assert.Equal((rate1, universe1), (status.Input1.Rate, status.Input1.Channels));
         Assert.Equal((rate2, universe2), (status.Input2.Rate, status.Input2.Channels));
+        // The raw ages go to the age slot, and the reply carries no frame count.
+        Assert.Equal((TimeSpan.FromMilliseconds(100), TimeSpan.FromMilliseconds(200)), (status.Input1.Age, status.Input2.Age));
+        Assert.Null(status.Input1.Frames);
         Assert.Same(PortStatus.Unknown, status.Output2);
         Assert.Null(status.IsLicensed);
         Assert.Null(status.DigitalInputs);

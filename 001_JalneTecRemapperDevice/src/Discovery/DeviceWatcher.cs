@@ -198,6 +198,14 @@ public sealed class DeviceWatcher : IAsyncDisposable
             _ = probe.ContinueWith(
                 t => t.Result.Dispose(), CancellationToken.None, TaskContinuationOptions.OnlyOnRanToCompletion, TaskScheduler.Default);
         }
+        // Disposing the watcher cancels the wait, not the probe: a device the probe opens later is
+        // disposed the same way, and the cancellation goes on to the scan loop.
+        catch (OperationCanceledException)
+        {
+            _ = probe.ContinueWith(
+                t => t.Result.Dispose(), CancellationToken.None, TaskContinuationOptions.OnlyOnRanToCompletion, TaskScheduler.Default);
+            throw;
+        }
         // The port exists but another program has it open, or the user may not open it at all.
         catch (UnauthorizedAccessException e)
         {

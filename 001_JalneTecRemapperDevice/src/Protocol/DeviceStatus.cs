@@ -177,8 +177,8 @@ namespace CymeMex.Device.Protocol
             // reads as null.
             return new DeviceStatus
             {
-                Input1 = new PortStatus(input1Frames, input1Universe, input1Age, null),
-                Input2 = new PortStatus(input2Frames, input2Universe, input2Age, null),
+                Input1 = new PortStatus(input1Frames, input1Universe, null, TimeSpan.FromMilliseconds(input1Age)),
+                Input2 = new PortStatus(input2Frames, input2Universe, null, TimeSpan.FromMilliseconds(input2Age)),
                 Output2 = PortStatus.Unknown,
             };
         }

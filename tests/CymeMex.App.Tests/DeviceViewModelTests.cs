@@ -2,6 +2,7 @@ using CommunityToolkit.Mvvm.Input;
 using CymeMex.Device;
 using CymeMex.Device.Activation;
 using CymeMex.Device.Mappings;
+using CymeMex.Device.Test;
 using CymeMex.Device.Transport;
 using CymeMex.Stubs;
 using CymeMex.ViewModels;
@@ -166,21 +167,25 @@ public sealed class DeviceViewModelTests : StandInTest
     }
 
     [Theory]
-    [InlineData(false, "Activate the Re-Mapper to test it")]
-    [InlineData(true, "The Re-Mapper refused the test")]
-    public async Task A_test_is_refused_while_not_activated_and_the_pane_says_so(bool shownAsActivated, string message)
+    [InlineData(false, false, "Activate the Re-Mapper to test it")]
+    [InlineData(true, false, "The Re-Mapper refused the test")]
+    [InlineData(true, true, "Could not start the test")]
+    public async Task A_test_is_refused_while_not_activated_and_the_pane_says_so(bool shownAsActivated, bool unplugged, string message)
     {
         // Shown as activated (a stale status), picking a pattern tries the test and the device refuses it.
         var test = vm.Test;
         test.TogglePaneCommand.Execute(null);
         test.IsLicensed = shownAsActivated;
+        if (unplugged) standIn.Dispose();
         test.PatternIndex = 0;
         await Until(() => test.Message.StartsWith(message));
         // Not shown as activated, Start is not offered and the pick only selects.
         Assert.Equal(shownAsActivated, test.StartStopCommand.CanExecute(null));
         Assert.Equal(shownAsActivated ? -1 : 0, test.PatternIndex);
+        // The pattern follows its selection: a refused start leaves none to run unseen.
+        Assert.Equal(shownAsActivated ? null : TestPattern.All, test.Pattern);
         Assert.False(test.IsTesting);
-        Assert.False((await device.GetStatusAsync()).TestActive);
+        if (!unplugged) Assert.False((await device.GetStatusAsync()).TestActive);
     }
 
     [Fact]

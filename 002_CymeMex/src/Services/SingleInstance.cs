@@ -32,6 +32,11 @@ public sealed class SingleInstance : IDisposable
 	readonly string pipeName;
 	readonly CancellationTokenSource stop = new();
 	/// <summary>
+	/// Guards the handler and the pending flag together: a signal and a subscription on another
+	/// thread at the same moment must not both miss, or both deliver, the activation.
+	/// </summary>
+	readonly Lock sync = new();
+	/// <summary>
 	/// Set when a signal arrives with no handler yet, so the first subscriber still receives it.
 	/// </summary>
 	bool activationPending;
@@ -48,11 +53,14 @@ public sealed class SingleInstance : IDisposable
 		{
 			// Adding then checking the pending flag replays a signal that came in before any
 			// subscriber, and does so only once.
-			activationRequested += value;
-			if (activationPending)
+			lock (sync)
 			{
-				activationPending = false;
-				value();
+				activationRequested += value;
+				if (activationPending)
+				{
+					activationPending = false;
+					value();
+				}
 			}
 		}
 		remove => activationRequested -= value;
@@ -187,10 +195,13 @@ public sealed class SingleInstance : IDisposable
 				// Cancelled by Dispose, which ends the loop through the OperationCanceledException
 				// branch.
 				await server.WaitForConnectionAsync(stop.Token);
-				if (activationRequested is { } handler)
-					handler();
-				else
-					activationPending = true;
+				lock (sync)
+				{
+					if (activationRequested is { } handler)
+						handler();
+					else
+						activationPending = true;
+				}
 			}
 			catch (OperationCanceledException)
 			{

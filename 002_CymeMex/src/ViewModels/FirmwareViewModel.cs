@@ -314,8 +314,8 @@ public sealed partial class FirmwareViewModel : ObservableObject
                 // the restarted Re-Mapper comes back as a new device with the same serial.
                 var serial = device.FullSerial;
                 // Polling stops before the unit restarts or is unplugged; it is started again only
-                // when the install is cancelled or no drive appears, because after a success the
-                // unit comes back as a new device.
+                // when the install is cancelled, fails or no drive appears, because after a success
+                // the unit comes back as a new device.
                 device.StopPolling();
                 if (NeedsBootsel)
                 {
@@ -398,6 +398,7 @@ public sealed partial class FirmwareViewModel : ObservableObject
             // the user sees Message only; the log keeps the trace.
             log.LogError(e, "Firmware install failed");
             ProgressText = "The update did not go through: " + e.Message;
+            device?.StartPolling();
         }
         finally
         {

@@ -32,7 +32,8 @@ public sealed partial class SettingRowViewModel : ObservableObject
         : $"{Descriptor.Min}-{Descriptor.Max}, default {Descriptor.Default}";
 
     /// <summary>El valor con el que se abrió la página: lo que el dispositivo tenía.</summary>
-    public uint Original { get; set; }
+    [ObservableProperty, NotifyPropertyChangedFor(nameof(IsChanged))]
+    public partial uint Original { get; set; }
 
     /// <summary>
     /// Changing Value refreshes both editor views and the changed flag, whichever editor set it.
@@ -61,7 +62,7 @@ public sealed partial class SettingRowViewModel : ObservableObject
 
     /// <summary>
     /// Compares against the value the row was opened with; resetting Original after a save clears
-    /// the flag only once Value is raised again.
+    /// the flag at once.
     /// </summary>
     public bool IsChanged => Value != Original;
 }

@@ -285,12 +285,17 @@ public sealed partial class TestViewModel : ObservableObject
             sender.Ended -= OnEnded;
             Message = "The Re-Mapper refused the test: it is not activated, and an unactivated Re-Mapper sends nothing.";
             PatternIndex = -1;
+            // The pattern goes with its selection, so a later Start does not run it unseen.
+            Pattern = null;
+            OnPropertyChanged(nameof(IsSine));
         }
         catch (Exception exception) when (exception is TimeoutException or DeviceProtocolException or DeviceDisconnectedException)
         {
             sender.Ended -= OnEnded;
             Message = "Could not start the test: " + exception.Message;
             PatternIndex = -1;
+            Pattern = null;
+            OnPropertyChanged(nameof(IsSine));
         }
         finally
         {

@@ -5,9 +5,10 @@
 namespace CymeMex.Views
 {
 	/// <summary>
-	/// The members that the page's hand-built parts (MainPage.3.cs, MainPage.g.cs, MainPage.5.xaml.cs,
-	/// MainPage.7.xaml.cs, MainPage.4.cs) use and that neither they nor the XAML generator declare, in
-	/// the generator's style. Numbers follow on from the generator's own for MainPage.xaml.
+	/// The members that the page's hand-built parts (MainPage.Header.cs, MainPage.MonitorParts.cs,
+	/// MainPage.TestParts.cs, MainPage.MappingPane.cs, MainPage.TestPane.cs) use and that neither they nor
+	/// the XAML generator declare. The x:Bind lookups follow on from the generator's own numbers for
+	/// MainPage.xaml.
 	/// </summary>
 	public sealed partial class MainPage : global::Microsoft.UI.Xaml.Controls.Page
 	{
@@ -18,71 +19,67 @@ namespace CymeMex.Views
 		private global::Microsoft.UI.Xaml.Controls.Button FirmwareButton = null!;
 		private global::Microsoft.UI.Xaml.Controls.Button LoadFileButton = null!;
 		private global::Microsoft.UI.Xaml.Controls.Button SaveFileButton = null!;
-		private global::Microsoft.UI.Xaml.Shapes.Ellipse _component_22 = null!;
-		private global::Microsoft.UI.Xaml.Shapes.Ellipse _component_23 = null!;
-		private global::Microsoft.UI.Xaml.Controls.StackPanel _component_24 = null!;
-		private global::Microsoft.UI.Xaml.Controls.TextBlock _component_25 = null!;
-		private global::Microsoft.UI.Xaml.Shapes.Ellipse _component_26 = null!;
-		private global::Microsoft.UI.Xaml.Shapes.Ellipse _component_27 = null!;
-		private global::Microsoft.UI.Xaml.Shapes.Ellipse _component_28 = null!;
-		private global::Microsoft.UI.Xaml.Shapes.Ellipse _component_29 = null!;
-		private global::Microsoft.UI.Xaml.Controls.StackPanel _component_30 = null!;
-		private global::Microsoft.UI.Xaml.Controls.TextBlock _component_31 = null!;
-		private global::Microsoft.UI.Xaml.Controls.TextBlock _component_32 = null!;
-		private global::CymeMex.Views.DmxLevelGrid _component_33 = null!;
-		private global::Microsoft.UI.Xaml.Controls.TextBlock _component_34 = null!;
-		private global::Microsoft.UI.Xaml.Controls.TextBlock _component_35 = null!;
-		private global::CymeMex.Views.DmxLevelGrid _component_36 = null!;
-		private global::Microsoft.UI.Xaml.Controls.TextBlock _component_37 = null!;
-		private global::Microsoft.UI.Xaml.Controls.Button _component_38 = null!;
-		private global::Microsoft.UI.Xaml.Style _component_39 = null!;
-		private global::Microsoft.UI.Xaml.Controls.TextBlock _component_40 = null!;
-		private global::Microsoft.UI.Xaml.Controls.Button _component_41 = null!;
-		private global::Microsoft.UI.Xaml.Controls.NumberBox _component_42 = null!;
-		private global::Microsoft.UI.Xaml.Controls.NumberBox _component_43 = null!;
-		private global::Microsoft.UI.Xaml.Controls.Slider _component_44 = null!;
-		private global::Microsoft.UI.Xaml.Controls.TextBlock _component_45 = null!;
-		private global::Microsoft.UI.Xaml.Controls.RadioButtons _component_46 = null!;
-		private global::Microsoft.UI.Xaml.Controls.Slider _component_47 = null!;
-		private global::Microsoft.UI.Xaml.Controls.TextBlock _component_48 = null!;
-		private global::Microsoft.UI.Xaml.Controls.NumberBox _component_49 = null!;
-		private global::Microsoft.UI.Xaml.Controls.StackPanel _component_50 = null!;
-		private global::Microsoft.UI.Xaml.Controls.Primitives.ToggleButton _component_51 = null!;
-		private global::Microsoft.UI.Xaml.Controls.Primitives.ToggleButton _component_52 = null!;
-		private global::Microsoft.UI.Xaml.Controls.Primitives.ToggleButton _component_53 = null!;
-		private global::Microsoft.UI.Xaml.Controls.Primitives.ToggleButton _component_54 = null!;
-		private global::Microsoft.UI.Xaml.Controls.Button _component_55 = null!;
-		private global::Microsoft.UI.Xaml.Controls.TextBlock _component_56 = null!;
-		private global::Microsoft.UI.Xaml.Controls.TextBlock _component_57 = null!;
-		private global::Microsoft.UI.Xaml.Controls.Border _component_58 = null!;
-		private global::Microsoft.UI.Xaml.Controls.TextBlock _component_59 = null!;
-		private global::Microsoft.UI.Xaml.Controls.TextBlock _component_60 = null!;
-		private global::Microsoft.UI.Xaml.Controls.ComboBox _component_61 = null!;
-		private global::Microsoft.UI.Xaml.Controls.Button _component_62 = null!;
-		private global::Microsoft.UI.Xaml.Controls.Button _component_63 = null!;
-		private global::Microsoft.UI.Xaml.Controls.Button _component_64 = null!;
-		private global::Microsoft.UI.Xaml.Controls.Button _component_65 = null!;
-		private global::Microsoft.UI.Xaml.Controls.Button _component_66 = null!;
-		private global::Microsoft.UI.Xaml.Controls.InfoBar _component_67 = null!;
+		private global::Microsoft.UI.Xaml.Shapes.Ellipse Digital3Indicator = null!;
+		private global::Microsoft.UI.Xaml.Shapes.Ellipse Digital4Indicator = null!;
+		private global::Microsoft.UI.Xaml.Controls.StackPanel DigitalInputsPanel = null!;
+		private global::Microsoft.UI.Xaml.Controls.TextBlock DigitalOutputsLabel = null!;
+		private global::Microsoft.UI.Xaml.Shapes.Ellipse DigitalOut1Indicator = null!;
+		private global::Microsoft.UI.Xaml.Shapes.Ellipse DigitalOut2Indicator = null!;
+		private global::Microsoft.UI.Xaml.Shapes.Ellipse DigitalOut3Indicator = null!;
+		private global::Microsoft.UI.Xaml.Shapes.Ellipse DigitalOut4Indicator = null!;
+		private global::Microsoft.UI.Xaml.Controls.StackPanel DigitalOutputsPanel = null!;
+		private global::Microsoft.UI.Xaml.Controls.TextBlock InputTitle = null!;
+		private global::Microsoft.UI.Xaml.Controls.TextBlock InputDetailText = null!;
+		private global::CymeMex.Views.DmxLevelGrid InputLevelsGrid = null!;
+		private global::Microsoft.UI.Xaml.Controls.TextBlock OutputTitle = null!;
+		private global::Microsoft.UI.Xaml.Controls.TextBlock OutputDetailText = null!;
+		private global::CymeMex.Views.DmxLevelGrid OutputLevelsGrid = null!;
+		private global::Microsoft.UI.Xaml.Controls.TextBlock Input2Text = null!;
+		private global::Microsoft.UI.Xaml.Controls.Button OpenTestButton = null!;
+		private global::Microsoft.UI.Xaml.Style PatternButtonStyle = null!;
+		private global::Microsoft.UI.Xaml.Controls.TextBlock TestTitle = null!;
+		private global::Microsoft.UI.Xaml.Controls.Button CloseTestButton = null!;
+		private global::Microsoft.UI.Xaml.Controls.NumberBox FromChannelBox = null!;
+		private global::Microsoft.UI.Xaml.Controls.NumberBox ToChannelBox = null!;
+		private global::Microsoft.UI.Xaml.Controls.Slider LevelSlider = null!;
+		private global::Microsoft.UI.Xaml.Controls.TextBlock LevelText = null!;
+		private global::Microsoft.UI.Xaml.Controls.RadioButtons PatternButtons = null!;
+		private global::Microsoft.UI.Xaml.Controls.Slider SineSpeedSlider = null!;
+		private global::Microsoft.UI.Xaml.Controls.TextBlock SineSpeedText = null!;
+		private global::Microsoft.UI.Xaml.Controls.NumberBox SineLengthBox = null!;
+		private global::Microsoft.UI.Xaml.Controls.StackPanel SineOptionsPanel = null!;
+		private global::Microsoft.UI.Xaml.Controls.Primitives.ToggleButton DigitalOut1Toggle = null!;
+		private global::Microsoft.UI.Xaml.Controls.Primitives.ToggleButton DigitalOut2Toggle = null!;
+		private global::Microsoft.UI.Xaml.Controls.Primitives.ToggleButton DigitalOut3Toggle = null!;
+		private global::Microsoft.UI.Xaml.Controls.Primitives.ToggleButton DigitalOut4Toggle = null!;
+		private global::Microsoft.UI.Xaml.Controls.Button StartStopButton = null!;
+		private global::Microsoft.UI.Xaml.Controls.TextBlock TestMessageText = null!;
+		private global::Microsoft.UI.Xaml.Controls.TextBlock SteadyMessageText = null!;
+		private global::Microsoft.UI.Xaml.Controls.Border TestPane = null!;
+		private global::Microsoft.UI.Xaml.Controls.TextBlock DeviceDetailText = null!;
+		private global::Microsoft.UI.Xaml.Controls.TextBlock NoDeviceText = null!;
+		private global::Microsoft.UI.Xaml.Controls.ComboBox DeviceChooser = null!;
+		private global::Microsoft.UI.Xaml.Controls.Button IdentifyButton = null!;
+		private global::Microsoft.UI.Xaml.Controls.Button RefreshButton = null!;
+		private global::Microsoft.UI.Xaml.Controls.Button AllowAccessButton = null!;
+		private global::Microsoft.UI.Xaml.Controls.InfoBar ProblemBar = null!;
 
 		/// <summary>The builders' context: the page they fill in, and the cached style-apply handler.</summary>
-		private sealed partial class sq
+		private sealed partial class PageParts
 		{
 			private readonly global::CymeMex.Views.MainPage __that;
-			private readonly global::CymeMex.Views.MainPage csp;
-			private global::CymeMex.Views.MainPage_7051960b54a7a3b3b8f4d7deff4b0173XamlApplyExtensions.XamlApplyHandler14? csq;
+			private global::CymeMex.Views.MainPage_7051960b54a7a3b3b8f4d7deff4b0173XamlApplyExtensions.XamlApplyHandler14? radioButtonStyleHandler;
 
-			internal sq(global::CymeMex.Views.MainPage page)
+			internal PageParts(global::CymeMex.Views.MainPage page)
 			{
 				__that = page;
-				csp = page;
 			}
 		}
 
 		private partial class __MainPage_7051960b54a7a3b3b8f4d7deff4b0173
 		{
 			// Weak handlers: the output level grid does not keep the page alive.
-			public class __PagΞ0_GriΞ2_GriΞ1_GriΞ1_GriΞ0_ScrVieΞ0_StaPanΞ1_StaPanΞ2_DmxLevGri_ChaPre_ChannelPressed_Handler(global::Uno.UI.DataBinding.ManagedWeakReference target)
+			public class ChannelPressedHandler(global::Uno.UI.DataBinding.ManagedWeakReference target)
 			{
 				public void Invoke(object? sender, int e)
 				{
@@ -90,7 +87,7 @@ namespace CymeMex.Views
 				}
 			}
 
-			public class __PagΞ0_GriΞ2_GriΞ1_GriΞ1_GriΞ0_ScrVieΞ0_StaPanΞ1_StaPanΞ2_DmxLevGri_ChaRel_ChannelReleased_Handler(global::Uno.UI.DataBinding.ManagedWeakReference target)
+			public class ChannelReleasedHandler(global::Uno.UI.DataBinding.ManagedWeakReference target)
 			{
 				public void Invoke(object? sender, int e)
 				{

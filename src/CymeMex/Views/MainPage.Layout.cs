@@ -20,7 +20,7 @@ public sealed partial class MainPage : Page
     private void BuildTree()
     {
         InitializeHeader();
-        var parts = new sq(this);
+        var parts = new PageParts(this);
         var root = (Grid)Content;
         var monitorView = (Grid)MappingList.Parent;
         var form = (ScrollViewer)root.Children[1];
@@ -34,21 +34,21 @@ public sealed partial class MainPage : Page
         ApplyInfoText(info);
         var update = new Button();
         ApplyUpdateButton(update);
-        var about = new Button { Content = "About", Style = _component_65.Style };
-        WireHeaderButtons(_component_62, SettingsButton, FirmwareButton, about);
-        _component_61.DisplayMemberPath = nameof(ViewModels.DeviceViewModel.Title);
-        _component_62.Content = "Identify";
+        var about = new Button { Content = "About", Style = RefreshButton.Style };
+        WireHeaderButtons(IdentifyButton, SettingsButton, FirmwareButton, about);
+        DeviceChooser.DisplayMemberPath = nameof(ViewModels.DeviceViewModel.Title);
+        IdentifyButton.Content = "Identify";
         SettingsButton.Content = "Settings";
         FirmwareButton.Content = "Firmware";
-        _component_65.Content = "Refresh";
-        _component_66.Content = "Allow access";
-        _component_67.ActionButton.Content = "Clear";
+        RefreshButton.Content = "Refresh";
+        AllowAccessButton.Content = "Allow access";
+        ProblemBar.ActionButton.Content = "Clear";
         var header = new Grid { Padding = new Thickness(12, 8, 12, 4), ColumnSpacing = 8 };
         header.ColumnDefinitions.Add(new ColumnDefinition());
         header.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
         header.Children.Add(Stack(Orientation.Vertical,
-            Stack(Orientation.Horizontal, _component_60, _component_59, _component_61),
-            Stack(Orientation.Horizontal, _component_62, SettingsButton, FirmwareButton, _component_65, _component_66, about, info)));
+            Stack(Orientation.Horizontal, NoDeviceText, DeviceDetailText, DeviceChooser),
+            Stack(Orientation.Horizontal, IdentifyButton, SettingsButton, FirmwareButton, RefreshButton, AllowAccessButton, about, info)));
         header.Children.Add(update);
         root.RowDefinitions.Insert(1, new RowDefinition { Height = GridLength.Auto });
         root.Children.Add(header);
@@ -65,7 +65,7 @@ public sealed partial class MainPage : Page
         var testActive = CreateTestActiveInfoBar();
         testActive.Message = "A test is running: the output sends the test levels.";
         testActive.ActionButton = stopTest;
-        var bars = Stack(Orientation.Vertical, _component_67, bootDrive, firmwareUpdate, activation, testActive);
+        var bars = Stack(Orientation.Vertical, ProblemBar, bootDrive, firmwareUpdate, activation, testActive);
         bars.Margin = new Thickness(12, 0, 12, 0);
         Grid.SetRow(bars, 1);
         root.Children.Add(bars);
@@ -86,37 +86,37 @@ public sealed partial class MainPage : Page
         notice.VerticalAlignment = VerticalAlignment.Center;
         deviceViews.Children.Add(Stack(Orientation.Horizontal, monitorTab, mappingTab, notice));
         parts.ApplyOpenTestButton(new Button { Content = "Test", IsParsing = true });
-        deviceViews.Children.Add(_component_38);
+        deviceViews.Children.Add(OpenTestButton);
         root.Children.Add(deviceViews);
 
         // Monitor: input levels, digital inputs and outputs, output levels (flashed by a press
         // while testing). A column scrolls sideways, so its texts wrap at the width of a grid.
-        parts.ctx(new TextBlock { Text = "Port A", IsParsing = true });
-        parts.cty(new TextBlock { TextWrapping = TextWrapping.Wrap, MaxWidth = 480, IsParsing = true });
-        parts.ctz(new DmxLevelGrid { Columns = 16, IsParsing = true });
-        parts.cua(new TextBlock { Text = "Port B", IsParsing = true });
-        parts.cub(new TextBlock { TextWrapping = TextWrapping.Wrap, MaxWidth = 480, IsParsing = true });
+        parts.ApplyInputTitle(new TextBlock { Text = "Port A", IsParsing = true });
+        parts.ApplyInputDetailText(new TextBlock { TextWrapping = TextWrapping.Wrap, MaxWidth = 480, IsParsing = true });
+        parts.ApplyInputLevelsGrid(new DmxLevelGrid { Columns = 16, IsParsing = true });
+        parts.ApplyOutputTitle(new TextBlock { Text = "Port B", IsParsing = true });
+        parts.ApplyOutputDetailText(new TextBlock { TextWrapping = TextWrapping.Wrap, MaxWidth = 480, IsParsing = true });
         parts.ApplyOutputLevelsGrid(new DmxLevelGrid { Columns = 16, IsParsing = true });
         parts.ApplyInput2Text(new TextBlock { TextWrapping = TextWrapping.Wrap, IsParsing = true });
         var inputsLabel = CreateFieldLabel();
         inputsLabel.Text = "Digital inputs";
-        parts.cto(new() { IsParsing = true });
-        parts.ctp(new() { IsParsing = true });
-        parts.ctq(Parsing(Stack(Orientation.Vertical, inputsLabel, Stack(Orientation.Horizontal, Dot(CreateDigital1Indicator()), Dot(CreateDigital2Indicator()), Dot(_component_22), Dot(_component_23)))));
-        parts.ctr(new TextBlock { IsParsing = true });
-        parts.cts(new() { IsParsing = true });
-        parts.ctt(new() { IsParsing = true });
-        parts.ctu(new() { IsParsing = true });
-        parts.ctv(new() { IsParsing = true });
-        parts.ctw(Parsing(Stack(Orientation.Vertical, _component_25, Stack(Orientation.Horizontal, Dot(_component_26), Dot(_component_27), Dot(_component_28), Dot(_component_29)))));
+        parts.ApplyDigital3Indicator(new() { IsParsing = true });
+        parts.ApplyDigital4Indicator(new() { IsParsing = true });
+        parts.ApplyDigitalInputsPanel(Parsing(Stack(Orientation.Vertical, inputsLabel, Stack(Orientation.Horizontal, Dot(CreateDigital1Indicator()), Dot(CreateDigital2Indicator()), Dot(Digital3Indicator), Dot(Digital4Indicator)))));
+        parts.ApplyDigitalOutputsLabel(new TextBlock { IsParsing = true });
+        parts.ApplyDigitalOut1Indicator(new() { IsParsing = true });
+        parts.ApplyDigitalOut2Indicator(new() { IsParsing = true });
+        parts.ApplyDigitalOut3Indicator(new() { IsParsing = true });
+        parts.ApplyDigitalOut4Indicator(new() { IsParsing = true });
+        parts.ApplyDigitalOutputsPanel(Parsing(Stack(Orientation.Vertical, DigitalOutputsLabel, Stack(Orientation.Horizontal, Dot(DigitalOut1Indicator), Dot(DigitalOut2Indicator), Dot(DigitalOut3Indicator), Dot(DigitalOut4Indicator)))));
         // Row 1 under the markup's Input / Mapped / Output headings, in the same columns.
         var levels = new Grid { ColumnSpacing = 12 };
         Grid.SetRow(levels, 1);
         foreach (var width in new[] { 3, 1, 3 })
             levels.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(width, GridUnitType.Star) });
-        levels.Children.Add(Cell(Stack(Orientation.Vertical, _component_31, _component_32, _component_33), 0));
-        levels.Children.Add(Cell(Stack(Orientation.Vertical, _component_37, _component_24, _component_30), 1));
-        levels.Children.Add(Cell(Stack(Orientation.Vertical, _component_34, _component_35, _component_36), 2));
+        levels.Children.Add(Cell(Stack(Orientation.Vertical, InputTitle, InputDetailText, InputLevelsGrid), 0));
+        levels.Children.Add(Cell(Stack(Orientation.Vertical, Input2Text, DigitalInputsPanel, DigitalOutputsPanel), 1));
+        levels.Children.Add(Cell(Stack(Orientation.Vertical, OutputTitle, OutputDetailText, OutputLevelsGrid), 2));
         monitorView.Children.Add(levels);
         deviceViews.Children.Add(monitorView);
 
@@ -179,7 +179,7 @@ public sealed partial class MainPage : Page
         parts.ApplySectionTitle(new TextBlock { Text = "Test", IsParsing = true });
         parts.ApplyCloseTestButton(new Button { Content = "Close", IsParsing = true });
         parts.ApplyPatternButtons(new RadioButtons { IsParsing = true });
-        _component_46.Resources[typeof(RadioButton)] = parts.BuildRadioButtonStyle(this);
+        PatternButtons.Resources[typeof(RadioButton)] = parts.BuildRadioButtonStyle(this);
         parts.ApplyFromChannelBox(new NumberBox { Minimum = 1, Maximum = 512, IsParsing = true });
         parts.ApplyToChannelBox(new NumberBox { Minimum = 1, Maximum = 512, IsParsing = true });
         parts.ApplyLevelSlider(new Slider { Minimum = 0, Maximum = 255, IsParsing = true });
@@ -187,8 +187,8 @@ public sealed partial class MainPage : Page
         ConfigureSineSpeedSlider(new Slider { Minimum = 0.1, Maximum = 5, StepFrequency = 0.1 });
         ConfigureSineSpeedTextBlock(new TextBlock { VerticalAlignment = VerticalAlignment.Center });
         ConfigureSineLengthNumberBox(new NumberBox { Minimum = 2, Maximum = 512 });
-        ConfigureDigOut1Panel(Stack(Orientation.Vertical,
-            Row(Field("Speed"), _component_47, _component_48), Row(Field("Length"), _component_49)));
+        ConfigureSineOptionsPanel(Stack(Orientation.Vertical,
+            Row(Field("Speed"), SineSpeedSlider, SineSpeedText), Row(Field("Length"), SineLengthBox)));
         ConfigureDigitalOut1ToggleButton(new ToggleButton { Content = "1" });
         ConfigureDigitalOut2ToggleButton(new ToggleButton { Content = "2" });
         ConfigureDigitalOut3ToggleButton(new ToggleButton { Content = "3" });
@@ -201,21 +201,21 @@ public sealed partial class MainPage : Page
             Width = 300,
             // Scrolls, so the message at its foot stays in reach in a low window.
             Child = new ScrollViewer { Content = Stack(Orientation.Vertical,
-                Stack(Orientation.Horizontal, _component_40, _component_41), _component_46,
-                Row(Field("Channels"), _component_42, Field("to", 2), _component_43),
-                Row(Field("Level"), _component_44, _component_45), _component_50,
-                Stack(Orientation.Horizontal, Field("Digital outputs"), _component_51, _component_52, _component_53, _component_54),
-                _component_55, _component_56, _component_57) },
+                Stack(Orientation.Horizontal, TestTitle, CloseTestButton), PatternButtons,
+                Row(Field("Channels"), FromChannelBox, Field("to", 2), ToChannelBox),
+                Row(Field("Level"), LevelSlider, LevelText), SineOptionsPanel,
+                Stack(Orientation.Horizontal, Field("Digital outputs"), DigitalOut1Toggle, DigitalOut2Toggle, DigitalOut3Toggle, DigitalOut4Toggle),
+                StartStopButton, TestMessageText, SteadyMessageText) },
         });
-        Grid.SetRowSpan(_component_58, 2);
-        deviceViews.Children.Add(_component_58);
+        Grid.SetRowSpan(TestPane, 2);
+        deviceViews.Children.Add(TestPane);
 
         xBound =
         [
-            _component_59, _component_60, _component_61, _component_62, SettingsButton, FirmwareButton, _component_66, _component_67,
-            _component_22, _component_23, _component_24, _component_25, _component_26, _component_27, _component_28, _component_29,
-            _component_30, _component_32, _component_33, _component_35, _component_36, _component_37, _component_38, _component_41,
-            _component_42, _component_43, _component_44, _component_45, _component_46, info, update, mappingView, deviceViews,
+            DeviceDetailText, NoDeviceText, DeviceChooser, IdentifyButton, SettingsButton, FirmwareButton, AllowAccessButton, ProblemBar,
+            Digital3Indicator, Digital4Indicator, DigitalInputsPanel, DigitalOutputsLabel, DigitalOut1Indicator, DigitalOut2Indicator, DigitalOut3Indicator, DigitalOut4Indicator,
+            DigitalOutputsPanel, InputDetailText, InputLevelsGrid, OutputDetailText, OutputLevelsGrid, Input2Text, OpenTestButton, CloseTestButton,
+            FromChannelBox, ToChannelBox, LevelSlider, LevelText, PatternButtons, info, update, mappingView, deviceViews,
         ];
     }
 

@@ -2,7 +2,7 @@ namespace CymeMex.Views
 {
 	public sealed partial class MainPage : global::Microsoft.UI.Xaml.Controls.Page
 	{
-		private sealed partial class sq
+		private sealed partial class PageParts
 		{
 			/// <summary>
 			/// Wires the output level grid: levels, opacity and flash state are all one-way from
@@ -10,7 +10,7 @@ namespace CymeMex.Views
 			/// </summary>
 			internal void ApplyOutputLevelsGrid(global::CymeMex.Views.DmxLevelGrid __p1)
 			{
-				__that._component_36 = __p1;
+				__that.OutputLevelsGrid = __p1;
 				// The levels path runs through SelectedDevice and Monitor; if either is null the
 				// x:Bind provider returns (false, null) and the grid keeps whatever it last
 				// showed.
@@ -32,11 +32,11 @@ namespace CymeMex.Views
 				));
 // The handler holds only a weak reference to the page, so subscribing to the grid's ChannelPressed
 // event does not keep the page alive through the grid.
-__MainPage_7051960b54a7a3b3b8f4d7deff4b0173.__PagΞ0_GriΞ2_GriΞ1_GriΞ1_GriΞ0_ScrVieΞ0_StaPanΞ1_StaPanΞ2_DmxLevGri_ChaPre_ChannelPressed_Handler pressedHandler = new global::CymeMex.Views.MainPage.__MainPage_7051960b54a7a3b3b8f4d7deff4b0173.__PagΞ0_GriΞ2_GriΞ1_GriΞ1_GriΞ0_ScrVieΞ0_StaPanΞ1_StaPanΞ2_DmxLevGri_ChaPre_ChannelPressed_Handler(((global::Uno.UI.DataBinding.IWeakReferenceProvider)csp).WeakReference);
+__MainPage_7051960b54a7a3b3b8f4d7deff4b0173.ChannelPressedHandler pressedHandler = new global::CymeMex.Views.MainPage.__MainPage_7051960b54a7a3b3b8f4d7deff4b0173.ChannelPressedHandler(((global::Uno.UI.DataBinding.IWeakReferenceProvider)__that).WeakReference);
 				__p1.ChannelPressed += pressedHandler.Invoke;
 // Released gets its own weak handler; a press and its matching release both route back to the
 // page.
-__MainPage_7051960b54a7a3b3b8f4d7deff4b0173.__PagΞ0_GriΞ2_GriΞ1_GriΞ1_GriΞ0_ScrVieΞ0_StaPanΞ1_StaPanΞ2_DmxLevGri_ChaRel_ChannelReleased_Handler releasedHandler = new global::CymeMex.Views.MainPage.__MainPage_7051960b54a7a3b3b8f4d7deff4b0173.__PagΞ0_GriΞ2_GriΞ1_GriΞ1_GriΞ0_ScrVieΞ0_StaPanΞ1_StaPanΞ2_DmxLevGri_ChaRel_ChannelReleased_Handler(((global::Uno.UI.DataBinding.IWeakReferenceProvider)csp).WeakReference);
+__MainPage_7051960b54a7a3b3b8f4d7deff4b0173.ChannelReleasedHandler releasedHandler = new global::CymeMex.Views.MainPage.__MainPage_7051960b54a7a3b3b8f4d7deff4b0173.ChannelReleasedHandler(((global::Uno.UI.DataBinding.IWeakReferenceProvider)__that).WeakReference);
 				__p1.ChannelReleased += releasedHandler.Invoke;
 				// The base URI is set before CreationComplete so relative resources resolve during
 				// completion.
@@ -49,13 +49,13 @@ __MainPage_7051960b54a7a3b3b8f4d7deff4b0173.__PagΞ0_GriΞ2_GriΞ1_GriΞ1_GriΞ0
 			/// C# equivalent of XAML:
 			/// <code>
 			/// &lt;TextBlock
-			/// 	x:Name="_component_37"
+			/// 	x:Name="Input2Text"
 			/// 	Text="{Binding ViewModel.SelectedDevice.Monitor.Input2Text, FallbackValue=''}" /&gt;
 			/// </code>
 			/// </summary>
 			internal void ApplyInput2Text(global::Microsoft.UI.Xaml.Controls.TextBlock __p1)
 			{
-				__that._component_37 = __p1;
+				__that.Input2Text = __p1;
 				// The empty fallback leaves the input text blank rather than showing a stale value
 				// when no device or monitor is selected.
 				global::Microsoft.UI.Xaml.Data.BindingOperations.SetBinding((global::Microsoft.UI.Xaml.DependencyObject)__p1, global::Microsoft.UI.Xaml.Controls.TextBlock.TextProperty, 
@@ -72,7 +72,7 @@ __MainPage_7051960b54a7a3b3b8f4d7deff4b0173.__PagΞ0_GriΞ2_GriΞ1_GriΞ1_GriΞ0
 			/// </summary>
 			internal void ApplyOpenTestButton(global::Microsoft.UI.Xaml.Controls.Button __p1)
 			{
-				__that._component_38 = __p1;
+				__that.OpenTestButton = __p1;
 				global::Microsoft.UI.Xaml.Controls.Grid.SetColumn(__p1, 1);
 				// Unlike the other bindings, this provider reads
 				// page.ViewModel.SelectedDevice?.Test directly rather than through a TryGetInstance
@@ -97,7 +97,7 @@ __MainPage_7051960b54a7a3b3b8f4d7deff4b0173.__PagΞ0_GriΞ2_GriΞ1_GriΞ1_GriΞ0
 			/// C# equivalent of XAML:
 			/// <code>
 			/// &lt;Style
-			/// 	x:Name="_component_39"
+			/// 	x:Name="PatternButtonStyle"
 			/// 	BasedOn="{StaticResource DefaultRadioButtonStyle}"
 			/// 	TargetType="RadioButton"&gt;
 			/// 	&lt;Setter
@@ -131,15 +131,15 @@ style.Setters.Add(global::CymeMex.Views.GlobalStaticResources.__PreserveProperti
 style.Setters.Add(global::CymeMex.Views.GlobalStaticResources.__PreserveProperties(new global::Microsoft.UI.Xaml.Setter() { Property = global::Microsoft.UI.Xaml.FrameworkElement.MinHeightProperty, Value = 26.0}));
 style.Setters.Add(global::CymeMex.Views.GlobalStaticResources.__PreserveProperties(new global::Microsoft.UI.Xaml.Setter() { Property = global::Microsoft.UI.Xaml.Controls.Control.PaddingProperty, Value = new global::Microsoft.UI.Xaml.Thickness(6.0, 0.0, 12.0, 0.0)}));
 style.Setters.Add(global::CymeMex.Views.GlobalStaticResources.__PreserveProperties(new global::Microsoft.UI.Xaml.Setter() { Property = global::Microsoft.UI.Xaml.Controls.Control.VerticalContentAlignmentProperty, Value = global::Microsoft.UI.Xaml.VerticalAlignment.Center}));
-// csq caches the apply handler with ??=, so repeated builds of this resource reuse one delegate
+// radioButtonStyleHandler caches the apply handler with ??=, so repeated builds of this resource reuse one delegate
 // instead of allocating a new one each time.
 return global::CymeMex.Views.GlobalStaticResources.__PreserveProperties(global::CymeMex.Views.MainPage_7051960b54a7a3b3b8f4d7deff4b0173XamlApplyExtensions.MainPage_7051960b54a7a3b3b8f4d7deff4b0173_XamlApply(
-				style, csq ??= new global::CymeMex.Views.MainPage_7051960b54a7a3b3b8f4d7deff4b0173XamlApplyExtensions.XamlApplyHandler14(ApplyRadioButtonStyle)));
+				style, radioButtonStyleHandler ??= new global::CymeMex.Views.MainPage_7051960b54a7a3b3b8f4d7deff4b0173XamlApplyExtensions.XamlApplyHandler14(ApplyRadioButtonStyle)));
 			}
 
 			internal void ApplyRadioButtonStyle(global::Microsoft.UI.Xaml.Style __p1)
 			{
-				__that._component_39 = __p1;
+				__that.PatternButtonStyle = __p1;
 // BasedOn is resolved statically by key at build time; if DefaultRadioButtonStyle is not found
 // when the style is built, later changes to that resource are not picked up.
 __p1.BasedOn = (global::Microsoft.UI.Xaml.Style)(object)Uno.UI.ResourceResolverSingleton.Instance.ResolveResourceStatic(@"DefaultRadioButtonStyle", typeof(global::Microsoft.UI.Xaml.Style), _ = global::CymeMex.Views.GlobalStaticResources.__ParseContext_);
@@ -147,7 +147,7 @@ __p1.BasedOn = (global::Microsoft.UI.Xaml.Style)(object)Uno.UI.ResourceResolverS
 
 			internal void ApplySectionTitle(global::Microsoft.UI.Xaml.Controls.TextBlock __p1)
 			{
-				__that._component_40 = __p1;
+				__that.TestTitle = __p1;
 // SectionTitle is applied as a static resource with hot reload off, so the title style is fixed
 // once the element is built.
 Uno.UI.ResourceResolverSingleton.Instance.ApplyResource(__p1, global::Microsoft.UI.Xaml.FrameworkElement.StyleProperty, resourceKey: @"SectionTitle", isThemeResourceExtension: false, isHotReloadSupported: false, context: _ = global::CymeMex.Views.GlobalStaticResources.__ParseContext_);
@@ -157,7 +157,7 @@ Uno.UI.ResourceResolverSingleton.Instance.ApplyResource(__p1, global::Microsoft.
 
 			internal void ApplyCloseTestButton(global::Microsoft.UI.Xaml.Controls.Button __p1)
 			{
-				__that._component_41 = __p1;
+				__that.CloseTestButton = __p1;
 				global::Microsoft.UI.Xaml.Data.BindingOperations.SetBinding((global::Microsoft.UI.Xaml.DependencyObject)__p1, global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase.CommandProperty, 
 					global::Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(new global::Microsoft.UI.Xaml.Data.Binding() { Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneWay, FallbackValue = null}, __that, 
 						(___b, ___t) => Uno.UI.Xaml.BindingHelper.SetBindingXBindProvider(___b, ___t, ___ctx => (___ctx as global::CymeMex.Views.MainPage) is {  } page ? (true, page.ViewModel.SelectedDevice?.Test.TogglePaneCommand) : (false, default), null, new[] { "ViewModel.SelectedDevice.Test.TogglePaneCommand" })
@@ -176,7 +176,7 @@ Uno.UI.ResourceResolverSingleton.Instance.ApplyResource(__p1, global::Microsoft.
 			/// </summary>
 			internal void ApplyFromChannelBox(global::Microsoft.UI.Xaml.Controls.NumberBox __p1)
 			{
-				__that._component_42 = __p1;
+				__that.FromChannelBox = __p1;
 				global::Microsoft.UI.Xaml.Controls.Grid.SetColumn(__p1, 1);
 Uno.UI.ResourceResolverSingleton.Instance.ApplyResource(__p1, global::Microsoft.UI.Xaml.FrameworkElement.StyleProperty, resourceKey: @"CompactNumber", isThemeResourceExtension: false, isHotReloadSupported: false, context: _ = global::CymeMex.Views.GlobalStaticResources.__ParseContext_);
 				// The "1" fallback makes the range start at the first channel when the path cannot
@@ -191,7 +191,7 @@ Uno.UI.ResourceResolverSingleton.Instance.ApplyResource(__p1, global::Microsoft.
 
 			internal void ApplyToChannelBox(global::Microsoft.UI.Xaml.Controls.NumberBox __p1)
 			{
-				__that._component_43 = __p1;
+				__that.ToChannelBox = __p1;
 				global::Microsoft.UI.Xaml.Controls.Grid.SetColumn(__p1, 3);
 Uno.UI.ResourceResolverSingleton.Instance.ApplyResource(__p1, global::Microsoft.UI.Xaml.FrameworkElement.StyleProperty, resourceKey: @"CompactNumber", isThemeResourceExtension: false, isHotReloadSupported: false, context: _ = global::CymeMex.Views.GlobalStaticResources.__ParseContext_);
 				// The "512" fallback pairs with the from box's "1", so an unresolved range spans 1
@@ -206,7 +206,7 @@ Uno.UI.ResourceResolverSingleton.Instance.ApplyResource(__p1, global::Microsoft.
 
 			internal void ApplyLevelSlider(global::Microsoft.UI.Xaml.Controls.Slider __p1)
 			{
-				__that._component_44 = __p1;
+				__that.LevelSlider = __p1;
 				global::Microsoft.UI.Xaml.Controls.Grid.SetColumn(__p1, 1);
 				// The slider writes the test level back two-way; the "255" fallback shows it at
 				// full level when the path cannot be resolved.
@@ -220,7 +220,7 @@ Uno.UI.ResourceResolverSingleton.Instance.ApplyResource(__p1, global::Microsoft.
 
 			internal void ApplyLevelText(global::Microsoft.UI.Xaml.Controls.TextBlock __p1)
 			{
-				__that._component_45 = __p1;
+				__that.LevelText = __p1;
 				global::Microsoft.UI.Xaml.Controls.Grid.SetColumn(__p1, 2);
 				// LevelText is a separate one-way value beside the slider, so the label shows the
 				// model's formatted level rather than the raw slider position.
@@ -236,14 +236,14 @@ Uno.UI.ResourceResolverSingleton.Instance.ApplyResource(__p1, global::Microsoft.
 			/// C# equivalent of XAML:
 			/// <code>
 			/// &lt;RadioButtons
-			/// 	x:Name="_component_46"
+			/// 	x:Name="PatternButtons"
 			/// 	ItemsSource="{Binding ViewModel.SelectedDevice.Test.Patterns}"
 			/// 	SelectedIndex="{Binding ViewModel.SelectedDevice.Test.PatternIndex, Mode=TwoWay, FallbackValue=-1}" /&gt;
 			/// </code>
 			/// </summary>
 			internal void ApplyPatternButtons(global::Microsoft.UI.Xaml.Controls.RadioButtons __p1)
 			{
-				__that._component_46 = __p1;
+				__that.PatternButtons = __p1;
 				// ItemsSource is bound before SelectedIndex, so the pattern list exists when the
 				// selected index arrives.
 				global::Microsoft.UI.Xaml.Data.BindingOperations.SetBinding((global::Microsoft.UI.Xaml.DependencyObject)__p1, global::Microsoft.UI.Xaml.Controls.RadioButtons.ItemsSourceProperty, 

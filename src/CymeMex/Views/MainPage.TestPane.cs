@@ -35,7 +35,7 @@ namespace CymeMex.Views
 
 		private void ConfigureSineSpeedSlider(Slider sineSpeedSlider)
 		{
-			this._component_47 = sineSpeedSlider;
+			this.SineSpeedSlider = sineSpeedSlider;
 			Grid.SetColumn(sineSpeedSlider, 1);
 			// TwoWay, so moving the slider writes the speed back to the selected device's test
 			// settings. The slider shows 0.5 while no device is selected.
@@ -44,7 +44,7 @@ namespace CymeMex.Views
 
 		private void ConfigureSineSpeedTextBlock(TextBlock sineSpeedTextBlock)
 		{
-			this._component_48 = sineSpeedTextBlock;
+			this.SineSpeedText = sineSpeedTextBlock;
 			Grid.SetColumn(sineSpeedTextBlock, 2);
 			// The label only reads SineSpeedText, so how the speed is formatted is decided by the
 			// view model, not here.
@@ -53,7 +53,7 @@ namespace CymeMex.Views
 
 		private void ConfigureSineLengthNumberBox(NumberBox sineLengthNumberBox)
 		{
-			this._component_49 = sineLengthNumberBox;
+			this.SineLengthBox = sineLengthNumberBox;
 			Grid.SetColumn(sineLengthNumberBox, 1);
 			ApplyStyle(sineLengthNumberBox, "CompactNumber");
 			// The box shows 32 while the path cannot be resolved. Edits are written back through
@@ -61,15 +61,15 @@ namespace CymeMex.Views
 			sineLengthNumberBox.SetBinding(NumberBox.ValueProperty, CreateViewModelBinding("ViewModel.SelectedDevice.Test.SineLength", BindingMode.TwoWay, "32"));
 		}
 
-		private void ConfigureDigOut1Panel(StackPanel digOut1Panel)
+		private void ConfigureSineOptionsPanel(StackPanel sineOptionsPanel)
 		{
-			this._component_50 = digOut1Panel;
-			digOut1Panel.SetBinding(UIElement.VisibilityProperty, CreateViewModelBinding("ViewModel.SelectedDevice.Test.IsSine", BindingMode.OneWay, "Collapsed"));
+			this.SineOptionsPanel = sineOptionsPanel;
+			sineOptionsPanel.SetBinding(UIElement.VisibilityProperty, CreateViewModelBinding("ViewModel.SelectedDevice.Test.IsSine", BindingMode.OneWay, "Collapsed"));
 		}
 
 		private void ConfigureDigitalOut1ToggleButton(ToggleButton digitalOut1ToggleButton)
 		{
-			this._component_51 = digitalOut1ToggleButton;
+			this.DigitalOut1Toggle = digitalOut1ToggleButton;
 			// The toggles follow IsTesting, so they are enabled only while a test runs. With no
 			// device selected the fallback leaves them disabled.
 			digitalOut1ToggleButton.SetBinding(Control.IsEnabledProperty, CreateViewModelBinding("ViewModel.SelectedDevice.Test.IsTesting", BindingMode.OneWay, "False"));
@@ -78,28 +78,28 @@ namespace CymeMex.Views
 
 		private void ConfigureDigitalOut2ToggleButton(ToggleButton digitalOut2ToggleButton)
 		{
-			this._component_52 = digitalOut2ToggleButton;
+			this.DigitalOut2Toggle = digitalOut2ToggleButton;
 			digitalOut2ToggleButton.SetBinding(Control.IsEnabledProperty, CreateViewModelBinding("ViewModel.SelectedDevice.Test.IsTesting", BindingMode.OneWay, "False"));
 			digitalOut2ToggleButton.SetBinding(ToggleButton.IsCheckedProperty, CreateViewModelBinding("ViewModel.SelectedDevice.Test.DigitalOut2", BindingMode.TwoWay, "False"));
 		}
 
 		private void ConfigureDigitalOut3ToggleButton(ToggleButton digitalOut3ToggleButton)
 		{
-			this._component_53 = digitalOut3ToggleButton;
+			this.DigitalOut3Toggle = digitalOut3ToggleButton;
 			digitalOut3ToggleButton.SetBinding(Control.IsEnabledProperty, CreateViewModelBinding("ViewModel.SelectedDevice.Test.IsTesting", BindingMode.OneWay, "False"));
 			digitalOut3ToggleButton.SetBinding(ToggleButton.IsCheckedProperty, CreateViewModelBinding("ViewModel.SelectedDevice.Test.DigitalOut3", BindingMode.TwoWay, "False"));
 		}
 
 		private void ConfigureDigitalOut4ToggleButton(ToggleButton digitalOut4ToggleButton)
 		{
-			this._component_54 = digitalOut4ToggleButton;
+			this.DigitalOut4Toggle = digitalOut4ToggleButton;
 			digitalOut4ToggleButton.SetBinding(Control.IsEnabledProperty, CreateViewModelBinding("ViewModel.SelectedDevice.Test.IsTesting", BindingMode.OneWay, "False"));
 			digitalOut4ToggleButton.SetBinding(ToggleButton.IsCheckedProperty, CreateViewModelBinding("ViewModel.SelectedDevice.Test.DigitalOut4", BindingMode.TwoWay, "False"));
 		}
 
 		private void ConfigureTestButton(Button testButton)
 		{
-			this._component_55 = testButton;
+			this.StartStopButton = testButton;
 			testButton.SetBinding(ContentControl.ContentProperty, CreateViewModelBinding("ViewModel.SelectedDevice.Test.StartStopText", BindingMode.OneWay, "Start test"));
 			// With no device selected the fallback leaves the button without a command, so
 			// clicking it does nothing. Its caption falls back to "Start test".
@@ -109,20 +109,20 @@ namespace CymeMex.Views
 
 		private void ConfigureMessageTextBlock(TextBlock messageTextBlock)
 		{
-			this._component_56 = messageTextBlock;
+			this.TestMessageText = messageTextBlock;
 			messageTextBlock.SetBinding(TextBlock.TextProperty, CreateViewModelBinding("ViewModel.SelectedDevice.Test.Message", BindingMode.OneWay, ""));
 		}
 
 		private void ConfigureSteadyMessageTextBlock(TextBlock steadyMessageTextBlock)
 		{
-			this._component_57 = steadyMessageTextBlock;
+			this.SteadyMessageText = steadyMessageTextBlock;
 			// This text is hidden unless the selected device's test is running.
 			steadyMessageTextBlock.SetBinding(UIElement.VisibilityProperty, CreateViewModelBinding("ViewModel.SelectedDevice.Test.IsTesting", BindingMode.OneWay, "Collapsed"));
 		}
 
 		private void ConfigureTestingPaneRegion(Border testingPaneRegion)
 		{
-			this._component_58 = testingPaneRegion;
+			this.TestPane = testingPaneRegion;
 			Grid.SetColumn(testingPaneRegion, 1);
 			ApplyStyle(testingPaneRegion, "CardStyle");
 			// The whole testing pane stays collapsed until a device is selected whose IsPaneOpen

@@ -16,10 +16,10 @@ namespace CymeMex.Views
         {
             this.FontSize = 13d;
 
-            this._component_59 = new global::Microsoft.UI.Xaml.Controls.TextBlock
+            this.DeviceDetailText = new global::Microsoft.UI.Xaml.Controls.TextBlock
             {
             };
-            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_59, global::Microsoft.UI.Xaml.Controls.TextBlock.TextProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
+            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this.DeviceDetailText, global::Microsoft.UI.Xaml.Controls.TextBlock.TextProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
             new global::Microsoft.UI.Xaml.Data.Binding
             {
                 Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneWay,
@@ -28,7 +28,7 @@ namespace CymeMex.Views
             {
                 return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_15(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), null, new[] { "ViewModel.SelectedDevice.DetailText" });
             }));
-            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_59, global::Microsoft.UI.Xaml.UIElement.VisibilityProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
+            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this.DeviceDetailText, global::Microsoft.UI.Xaml.UIElement.VisibilityProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
             new global::Microsoft.UI.Xaml.Data.Binding
             {
                 Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneWay,
@@ -37,10 +37,10 @@ namespace CymeMex.Views
                 return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_16(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), null, new[] { "ViewModel.HasSelection" });
             }));
 
-            this._component_60 = new global::Microsoft.UI.Xaml.Controls.TextBlock
+            this.NoDeviceText = new global::Microsoft.UI.Xaml.Controls.TextBlock
             {
             };
-            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_60, global::Microsoft.UI.Xaml.Controls.TextBlock.TextProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
+            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this.NoDeviceText, global::Microsoft.UI.Xaml.Controls.TextBlock.TextProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
             new global::Microsoft.UI.Xaml.Data.Binding
             {
                 Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneTime,
@@ -48,7 +48,7 @@ namespace CymeMex.Views
             {
                 return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_17(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), null, null);
             }));
-            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_60, global::Microsoft.UI.Xaml.UIElement.VisibilityProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
+            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this.NoDeviceText, global::Microsoft.UI.Xaml.UIElement.VisibilityProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
             new global::Microsoft.UI.Xaml.Data.Binding
             {
                 Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneWay,
@@ -57,10 +57,10 @@ namespace CymeMex.Views
                 return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_18(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), null, new[] { "ViewModel.HasNoSelection" });
             }));
 
-            this._component_61 = new global::Microsoft.UI.Xaml.Controls.ComboBox
+            this.DeviceChooser = new global::Microsoft.UI.Xaml.Controls.ComboBox
             {
             };
-            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_61, global::Microsoft.UI.Xaml.Controls.ItemsControl.ItemsSourceProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
+            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this.DeviceChooser, global::Microsoft.UI.Xaml.Controls.ItemsControl.ItemsSourceProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
             new global::Microsoft.UI.Xaml.Data.Binding
             {
                 Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneTime,
@@ -68,11 +68,11 @@ namespace CymeMex.Views
             {
                 return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_19(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), null, null);
             }));
-            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_61, global::Microsoft.UI.Xaml.Controls.Primitives.Selector.SelectedItemProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
+            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this.DeviceChooser, global::Microsoft.UI.Xaml.Controls.Primitives.Selector.SelectedItemProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
             new global::Microsoft.UI.Xaml.Data.Binding
             {
                 Mode = global::Microsoft.UI.Xaml.Data.BindingMode.TwoWay,
-                Converter = (global::Microsoft.UI.Xaml.Data.IValueConverter)(((Uno.UI.ResourceResolverSingleton)Uno.UI.ResourceResolverSingleton.Instance).ResolveResourceStatic("PassThrough", typeof(global::Microsoft.UI.Xaml.Data.IValueConverter), GlobalStaticResources.__ParseContext_)),
+                Converter = (global::Microsoft.UI.Xaml.Data.IValueConverter)(Uno.UI.ResourceResolverSingleton.Instance.ResolveResourceStatic("PassThrough", typeof(global::Microsoft.UI.Xaml.Data.IValueConverter), GlobalStaticResources.__ParseContext_)),
             }, this, static (___b, ____this) =>
             {
                 return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_20(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), static (___ctx, __value) =>
@@ -83,8 +83,8 @@ namespace CymeMex.Views
                     }
                 }, new[] { "ViewModel.SelectedDevice" });
             }));
-            ((Uno.UI.ResourceResolverSingleton)Uno.UI.ResourceResolverSingleton.Instance).ApplyResource(_component_61, global::Microsoft.UI.Xaml.FrameworkElement.StyleProperty, "CompactComboBox", isThemeResourceExtension: false, isHotReloadSupported: false, GlobalStaticResources.__ParseContext_);
-            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_61, global::Microsoft.UI.Xaml.UIElement.VisibilityProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
+            Uno.UI.ResourceResolverSingleton.Instance.ApplyResource(DeviceChooser, global::Microsoft.UI.Xaml.FrameworkElement.StyleProperty, "CompactComboBox", isThemeResourceExtension: false, isHotReloadSupported: false, GlobalStaticResources.__ParseContext_);
+            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this.DeviceChooser, global::Microsoft.UI.Xaml.UIElement.VisibilityProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
             new global::Microsoft.UI.Xaml.Data.Binding
             {
                 Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneWay,
@@ -93,12 +93,12 @@ namespace CymeMex.Views
                 return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_21(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), null, new[] { "ViewModel.HasSeveralDevices" });
             }));
 
-            this._component_62 = new global::Microsoft.UI.Xaml.Controls.Button
+            this.IdentifyButton = new global::Microsoft.UI.Xaml.Controls.Button
             {
             };
-            ((Uno.UI.ResourceResolverSingleton)Uno.UI.ResourceResolverSingleton.Instance).ApplyResource(_component_62, global::Microsoft.UI.Xaml.FrameworkElement.StyleProperty, "CompactButton", isThemeResourceExtension: false, isHotReloadSupported: false, GlobalStaticResources.__ParseContext_);
-            global::Microsoft.UI.Xaml.Controls.ToolTipService.SetToolTip(_component_62, "Blink the Re-Mapper's LEDs for 5 seconds");
-            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_62, global::Microsoft.UI.Xaml.UIElement.VisibilityProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
+            Uno.UI.ResourceResolverSingleton.Instance.ApplyResource(IdentifyButton, global::Microsoft.UI.Xaml.FrameworkElement.StyleProperty, "CompactButton", isThemeResourceExtension: false, isHotReloadSupported: false, GlobalStaticResources.__ParseContext_);
+            global::Microsoft.UI.Xaml.Controls.ToolTipService.SetToolTip(IdentifyButton, "Blink the Re-Mapper's LEDs for 5 seconds");
+            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this.IdentifyButton, global::Microsoft.UI.Xaml.UIElement.VisibilityProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
             new global::Microsoft.UI.Xaml.Data.Binding
             {
                 Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneWay,
@@ -108,13 +108,12 @@ namespace CymeMex.Views
                 return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_22(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), null, new[] { "ViewModel.SelectedDevice.CanIdentify" });
             }));
 
-            this._component_63 = new global::Microsoft.UI.Xaml.Controls.Button
+            this.SettingsButton = new global::Microsoft.UI.Xaml.Controls.Button
             {
             };
-            this.__nameScope.RegisterName("SettingsButton", _component_63);
-            SettingsButton = _component_63;
-            ((Uno.UI.ResourceResolverSingleton)Uno.UI.ResourceResolverSingleton.Instance).ApplyResource(_component_63, global::Microsoft.UI.Xaml.FrameworkElement.StyleProperty, "CompactButton", isThemeResourceExtension: false, isHotReloadSupported: false, GlobalStaticResources.__ParseContext_);
-            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_63, global::Microsoft.UI.Xaml.UIElement.VisibilityProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
+            this.__nameScope.RegisterName("SettingsButton", SettingsButton);
+            Uno.UI.ResourceResolverSingleton.Instance.ApplyResource(SettingsButton, global::Microsoft.UI.Xaml.FrameworkElement.StyleProperty, "CompactButton", isThemeResourceExtension: false, isHotReloadSupported: false, GlobalStaticResources.__ParseContext_);
+            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this.SettingsButton, global::Microsoft.UI.Xaml.UIElement.VisibilityProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
             new global::Microsoft.UI.Xaml.Data.Binding
             {
                 Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneWay,
@@ -124,13 +123,12 @@ namespace CymeMex.Views
                 return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_23(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), null, new[] { "ViewModel.SelectedDevice.HasSettings" });
             }));
 
-            this._component_64 = new global::Microsoft.UI.Xaml.Controls.Button
+            this.FirmwareButton = new global::Microsoft.UI.Xaml.Controls.Button
             {
             };
-            this.__nameScope.RegisterName("FirmwareButton", _component_64);
-            FirmwareButton = _component_64;
-            ((Uno.UI.ResourceResolverSingleton)Uno.UI.ResourceResolverSingleton.Instance).ApplyResource(_component_64, global::Microsoft.UI.Xaml.FrameworkElement.StyleProperty, "CompactButton", isThemeResourceExtension: false, isHotReloadSupported: false, GlobalStaticResources.__ParseContext_);
-            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_64, global::Microsoft.UI.Xaml.UIElement.VisibilityProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
+            this.__nameScope.RegisterName("FirmwareButton", FirmwareButton);
+            Uno.UI.ResourceResolverSingleton.Instance.ApplyResource(FirmwareButton, global::Microsoft.UI.Xaml.FrameworkElement.StyleProperty, "CompactButton", isThemeResourceExtension: false, isHotReloadSupported: false, GlobalStaticResources.__ParseContext_);
+            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this.FirmwareButton, global::Microsoft.UI.Xaml.UIElement.VisibilityProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
             new global::Microsoft.UI.Xaml.Data.Binding
             {
                 Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneWay,
@@ -139,16 +137,16 @@ namespace CymeMex.Views
                 return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_24(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), null, new[] { "ViewModel.HasSelection" });
             }));
 
-            this._component_65 = new global::Microsoft.UI.Xaml.Controls.Button
+            this.RefreshButton = new global::Microsoft.UI.Xaml.Controls.Button
             {
             };
-            this._component_65.Click += RefreshDevices_Click;
-            ((Uno.UI.ResourceResolverSingleton)Uno.UI.ResourceResolverSingleton.Instance).ApplyResource(_component_65, global::Microsoft.UI.Xaml.FrameworkElement.StyleProperty, "CompactButton", isThemeResourceExtension: false, isHotReloadSupported: false, GlobalStaticResources.__ParseContext_);
+            this.RefreshButton.Click += RefreshDevices_Click;
+            Uno.UI.ResourceResolverSingleton.Instance.ApplyResource(RefreshButton, global::Microsoft.UI.Xaml.FrameworkElement.StyleProperty, "CompactButton", isThemeResourceExtension: false, isHotReloadSupported: false, GlobalStaticResources.__ParseContext_);
 
-            this._component_66 = new global::Microsoft.UI.Xaml.Controls.Button
+            this.AllowAccessButton = new global::Microsoft.UI.Xaml.Controls.Button
             {
             };
-            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_66, global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase.CommandProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
+            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this.AllowAccessButton, global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase.CommandProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
             new global::Microsoft.UI.Xaml.Data.Binding
             {
                 Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneTime,
@@ -162,7 +160,7 @@ namespace CymeMex.Views
                     return (t.Item1, (object?)t.Item2);
                 }, null, null);
             }));
-            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_66, global::Microsoft.UI.Xaml.UIElement.VisibilityProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
+            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this.AllowAccessButton, global::Microsoft.UI.Xaml.UIElement.VisibilityProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
             new global::Microsoft.UI.Xaml.Data.Binding
             {
                 Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneWay,
@@ -171,10 +169,10 @@ namespace CymeMex.Views
                 return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_12(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), null, new[] { "ViewModel.NeedsPortPermission" });
             }));
 
-            this._component_67 = new global::Microsoft.UI.Xaml.Controls.InfoBar
+            this.ProblemBar = new global::Microsoft.UI.Xaml.Controls.InfoBar
             {
             };
-            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_67, global::Microsoft.UI.Xaml.Controls.InfoBar.IsOpenProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
+            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this.ProblemBar, global::Microsoft.UI.Xaml.Controls.InfoBar.IsOpenProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
             new global::Microsoft.UI.Xaml.Data.Binding
             {
                 Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneWay,
@@ -182,7 +180,7 @@ namespace CymeMex.Views
             {
                 return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_13(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), null, new[] { "ViewModel.HasProblem" });
             }));
-            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this._component_67, global::Microsoft.UI.Xaml.Controls.InfoBar.MessageProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
+            Microsoft.UI.Xaml.Data.BindingOperations.SetBinding(this.ProblemBar, global::Microsoft.UI.Xaml.Controls.InfoBar.MessageProperty, Uno.UI.Helpers.Xaml.ApplyExtensions.BindingApply(
             new global::Microsoft.UI.Xaml.Data.Binding
             {
                 Mode = global::Microsoft.UI.Xaml.Data.BindingMode.OneWay,
@@ -190,11 +188,11 @@ namespace CymeMex.Views
             {
                 return ___b.SetBindingXBindProvider(____this, static (___ctx) => (___ctx is global::CymeMex.Views.MainPage ___typedCtx && global::CymeMex.Views.MainPage.TryGetInstance_xBind_14(___typedCtx, out var ___instance)) ? (true, ___instance) : (false, null), null, new[] { "ViewModel.Problem" });
             }));
-            var ActInfBar = new global::Microsoft.UI.Xaml.Controls.Button
+            var clearButton = new global::Microsoft.UI.Xaml.Controls.Button
             {
             };
-            ActInfBar.Click += RemapperClearErrors_Click;
-            this._component_67.ActionButton = ActInfBar;
+            clearButton.Click += RemapperClearErrors_Click;
+            this.ProblemBar.ActionButton = clearButton;
         }
     }
 }

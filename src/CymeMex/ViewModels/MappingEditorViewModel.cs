@@ -146,7 +146,7 @@ public sealed partial class MappingEditorViewModel : ObservableObject
     public MappingEditorViewModel(RemapperDevice device)
     {
         this.device = device;
-        for (int channel = 1; channel <= 512; channel++)
+        for (int channel = 1; channel <= Mapping.Channels; channel++)
         {
             Rows.Add(new MappingRowViewModel(channel, MappingEntry.Input(channel)));
         }
@@ -157,10 +157,9 @@ public sealed partial class MappingEditorViewModel : ObservableObject
     {
         await RunAsync(async () =>
         {
-            Mapping read = await device.ReadMappingAsync(cancellationToken);
-            mapping = read;
-            saved = read.Clone();
-            RefreshRows(Enumerable.Range(1, 512));
+            mapping = await device.ReadMappingAsync(cancellationToken);
+            saved = mapping.Clone();
+            RefreshRows(Enumerable.Range(1, Mapping.Channels));
             IsLoaded = true;
         }, "Reading the mapping");
     }
@@ -204,7 +203,7 @@ public sealed partial class MappingEditorViewModel : ObservableObject
     public MappingEntry FormEntry(int channel) => EditKind switch
     {
         EditKind.OneToOne => MappingEntry.Input(channel),
-        EditKind.Input => MappingEntry.Input(Clamp(InputChannel, 1, 512)),
+        EditKind.Input => MappingEntry.Input(Clamp(InputChannel, 1, Mapping.Channels)),
         EditKind.Fixed => MappingEntry.Fixed((byte)Clamp(Level, 0, 255)),
         _ => MappingEntry.Digital(Math.Clamp(DigitalInputIndex, 0, 3) + 1, (byte)Clamp(Level, 0, 255), Inverted),
     };
@@ -240,7 +239,7 @@ public sealed partial class MappingEditorViewModel : ObservableObject
 
     [RelayCommand]
     private Task ResetAllAsync() => EditAsync("Reset all to 1:1", mapping =>
-        MappingOperations.Reset(mapping, Enumerable.Range(1, 512)));
+        MappingOperations.Reset(mapping, Enumerable.Range(1, Mapping.Channels)));
 
     [RelayCommand(CanExecute = nameof(IsIdle))]
     private Task SaveAsync() => RunAsync(async () =>
@@ -258,13 +257,12 @@ public sealed partial class MappingEditorViewModel : ObservableObject
     private Task RevertAsync() => RunAsync(async () =>
     {
         await device.RevertMappingAsync();
-        Mapping read = await device.ReadMappingAsync();
-        mapping = read;
+        mapping = await device.ReadMappingAsync();
         // After reverting, the device's saved mapping is what was read back, so it becomes both
         // the live and the saved baseline.
         saved = mapping.Clone();
         DeviceUnsaved = DeviceUnsaved is null ? null : false;
-        RefreshRows(Enumerable.Range(1, 512));
+        RefreshRows(Enumerable.Range(1, Mapping.Channels));
         Message = "Reverted to the mapping saved on the device.";
     }, "Reverting");
 
@@ -273,7 +271,7 @@ public sealed partial class MappingEditorViewModel : ObservableObject
         mapping =>
         {
             var changed = new List<int>();
-            for (int channel = 1; channel <= 512; channel++)
+            for (int channel = 1; channel <= Mapping.Channels; channel++)
             {
                 // Only channels that differ from the replacement count as changed, so replacing
                 // with an identical mapping writes nothing.
@@ -339,9 +337,8 @@ public sealed partial class MappingEditorViewModel : ObservableObject
                 // After a partial failure some channels may already be written, so the device is
                 // re-read to make the table show what is actually live. The error is then rethrown
                 // and reported by RunAsync.
-                Mapping read = await device.ReadMappingAsync();
-                mapping = read;
-                RefreshRows(Enumerable.Range(1, 512));
+                mapping = await device.ReadMappingAsync();
+                RefreshRows(Enumerable.Range(1, Mapping.Channels));
                 throw;
             }
 

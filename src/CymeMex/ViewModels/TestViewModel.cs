@@ -105,7 +105,7 @@ public sealed partial class TestViewModel : ObservableObject
 
     /// <summary>The other end of the range; either end in either order.</summary>
     [ObservableProperty]
-    public partial double ToChannel { get; set; } = 512;
+    public partial double ToChannel { get; set; } = TestPatterns.Channels;
 
     /// <summary>The level the pattern uses.</summary>
     [ObservableProperty]
@@ -175,7 +175,7 @@ public sealed partial class TestViewModel : ObservableObject
     public void BeginFlash(int channel)
     {
         // Only channels 1 to 512 flash; hovering the channel already lit sends nothing again.
-        if (IsTesting is false || channel is < 1 or > 512 || channel == flashChannel)
+        if (IsTesting is false || channel is < 1 or > TestPatterns.Channels || channel == flashChannel)
         {
             return;
         }
@@ -442,9 +442,9 @@ public sealed partial class TestViewModel : ObservableObject
     private byte DigitalOutputs => (byte)((DigitalOut1 ? 1 : 0) | (DigitalOut2 ? 2 : 0) | (DigitalOut3 ? 4 : 0) | (DigitalOut4 ? 8 : 0));
 
     /// <summary>The range, whichever its ends are, and clamped like the firmware clamps a channel.</summary>
-    private int From => (int)Math.Clamp(Math.Min(Or(FromChannel, 1), Or(ToChannel, 512)), 1, 512);
+    private int From => (int)Math.Clamp(Math.Min(Or(FromChannel, 1), Or(ToChannel, TestPatterns.Channels)), 1, TestPatterns.Channels);
 
-    private int To => (int)Math.Clamp(Math.Max(Or(FromChannel, 1), Or(ToChannel, 512)), 1, 512);
+    private int To => (int)Math.Clamp(Math.Max(Or(FromChannel, 1), Or(ToChannel, TestPatterns.Channels)), 1, TestPatterns.Channels);
 
     private static double Or(double value, double fallback) => double.IsNaN(value) ? fallback : value;
 

@@ -364,7 +364,6 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         // A check still running is handed back as it is; once it has finished, a new one is
         // started, so a manual check after the startup check asks again.
         if (checking is { IsCompleted: false } running) return running;
-        var updates = this.updates;
         // The task is kept in checking before it is returned, so a second call made while this one
         // runs gets the same task.
         return checking = Task.Run(async () =>

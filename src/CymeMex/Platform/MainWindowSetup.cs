@@ -15,7 +15,7 @@ internal static class MainWindowSetup
     private const int WindowMinHeight = 600;
 
     // On macOS the initial size is nudged once — then restored — to force a fresh layout pass.
-    private const double MacNudgeHeightFactor = 0.8823529411764706;
+    private const double MacNudgeHeightFactor = (double)WindowMinHeight / WindowLogicalHeight;
 
     public static void Configure(Window window, string appName, Action quit)
     {

@@ -149,7 +149,7 @@ namespace CymeMex.Views
 			{
 				// Channels beyond the array's end show blank instead of failing; a short or null
 				// array blanks the rest.
-				var level = index < levels.Length ? (int)levels[index] : -2;
+				var level = index < levels.Length ? levels[index] : -2;
 				if (level == shown[index]) continue;
 				shown[index] = level;
 				if (level < 0)

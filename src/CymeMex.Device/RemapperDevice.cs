@@ -166,8 +166,8 @@ public sealed class RemapperDevice : IDisposable
         var frame = await RequestAsync(81, [], DefaultTimeout, cancellationToken).ConfigureAwait(false);
         // 1024 bytes is exactly what Mapping.FromBytes is given; any other length is rejected
         // before parsing.
-        if (frame.Payload.Length != 1024)
-            throw new DeviceProtocolException($"mapping is {frame.Payload.Length} bytes, expected {1024}");
+        if (frame.Payload.Length != Mapping.ByteLength)
+            throw new DeviceProtocolException($"mapping is {frame.Payload.Length} bytes, expected {Mapping.ByteLength}");
         return Mapping.FromBytes(frame.Payload);
     }
 
@@ -342,7 +342,7 @@ public sealed class RemapperDevice : IDisposable
     public async Task SendTestAsync(byte digitalOutputs, ReadOnlyMemory<byte> channels, CancellationToken cancellationToken = default)
     {
         Require(DeviceCapabilities.Test);
-        if (channels.Length is < 1 or > 512)
+        if (channels.Length is < 1 or > TestPatterns.Channels)
             throw new ArgumentOutOfRangeException(nameof(channels), channels.Length, "a test frame has 1 to 512 channels");
         var payload = new byte[1 + channels.Length];
         // Only the low four bits are sent as digital outputs; for example 0xF3 becomes 0x03.

@@ -7,7 +7,7 @@ namespace CymeMex.Device.Discovery;
 public sealed record UsbSerialPort(string PortName, ushort? VendorId, ushort? ProductId, string? SerialNumber = null)
 {
     /// <summary>Raspberry Pi Vendor ID 0x2E8A, Re-Mapper Product ID 0x000A.</summary>
-    public bool IsRemapperCandidate => VendorId == 0x2E8A && ProductId == 0x000A;
+    public bool IsRemapperCandidate => VendorId == RemapperDevice.UsbVendorId && ProductId == RemapperDevice.UsbProductId;
 }
 
 /// <summary>

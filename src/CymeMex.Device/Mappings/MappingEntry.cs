@@ -94,7 +94,7 @@ public readonly record struct MappingEntry : IEquatable<MappingEntry>
         0 => Input(outputChannel),
         >= 1000 and <= 1255 => Fixed((byte)(raw - 1000)),
         >= 2000 and <= 5511 when raw % 1000 <= 511 => Digital(raw / 1000 - 1, (byte)(raw % 1000 % 256), raw % 1000 >= 0x100),
-        <= 512 => Input(raw),
+        <= Mapping.Channels => Input(raw),
         _ => Invalid(raw),
     };
 

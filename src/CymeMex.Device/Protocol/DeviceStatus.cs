@@ -4,7 +4,7 @@ using System.IO;
 
 namespace CymeMex.Device.Protocol
 {
-    /// <summary>The device's live state, as returned by <see cref="Command.GetStatus"/>.</summary>
+    /// <summary>The device's live state, as returned by <see cref="RemapperDevice.GetStatusAsync"/>.</summary>
     /// <remarks>
     /// Three distinct kinds of booleans appear here, and they are not interchangeable:
     /// <list type="bullet">
@@ -127,7 +127,7 @@ namespace CymeMex.Device.Protocol
                 TestActive = (flags & 128u) != 0,
                 DigitalInputs = (byte?)(payload[2] & 0x0F),
                 DigitalOutputs = (byte?)(payload[3] & 0x0F),
-                Uptime = TimeSpan.FromMilliseconds(BinaryPrimitives.ReadUInt32LittleEndian(payload[40..])),
+                Uptime = TimeSpan.FromMilliseconds(uptime),
             };
         }
 

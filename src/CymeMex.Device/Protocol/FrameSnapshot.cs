@@ -7,7 +7,7 @@ namespace CymeMex.Device.Protocol
     /// <summary>The latest frame on one of the device's ports, as it arrived off the wire.</summary>
     /// <remarks>
     /// The hardware holds no per-port
-    /// transform, so the values returned by <see cref="Command.LiveInput"/> are the ones on the
+    /// transform, so the values returned by <see cref="RemapperDevice.GetSnapshotAsync"/> are the ones on the
     /// wire, byte for byte.
     /// </remarks>
     // Equality over a byte array would be reference equality and compare nothing; snapshots

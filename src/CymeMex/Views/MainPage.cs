@@ -10,8 +10,8 @@ namespace CymeMex.Views
             o = default;
             // The whole chain is null-conditional, so a missing view model, no selected device or
             // a device without an editor all end here as a null scope.
-            global::CymeMex.ViewModels.MappingEditorViewModel xBindScopeOutput2624089_0 = ___tctx.ViewModel?.SelectedDevice?.Editor;
-            if (xBindScopeOutput2624089_0 == null)
+            global::CymeMex.ViewModels.MappingEditorViewModel editor = ___tctx.ViewModel?.SelectedDevice?.Editor;
+            if (editor == null)
             {
                 // Returning false with o left at default tells the caller the binding path could
                 // not be resolved, rather than supplying a real null value.
@@ -19,18 +19,18 @@ namespace CymeMex.Views
             }
             // The bool is boxed into object; a false here is a resolved value and differs from a
             // false return.
-            o = xBindScopeOutput2624089_0.IsUnsaved;
+            o = editor.IsUnsaved;
             return true;
         }
         private static bool TryGetInstance_xBind_90(global::CymeMex.Views.MainPage ___tctx, out global::System.Object o)
         {
             o = default;
-            global::CymeMex.ViewModels.MappingEditorViewModel xBindScopeOutput2624090_0 = ___tctx.ViewModel?.SelectedDevice?.Editor;
-            if (xBindScopeOutput2624090_0 == null)
+            global::CymeMex.ViewModels.MappingEditorViewModel editor = ___tctx.ViewModel?.SelectedDevice?.Editor;
+            if (editor == null)
             {
                 return false;
             }
-            o = xBindScopeOutput2624090_0.Message;
+            o = editor.Message;
             return true;
         }
         private static bool TryGetInstance_xBind_93(global::CymeMex.Views.MainPage ___tctx, out global::System.Object o)
@@ -38,67 +38,67 @@ namespace CymeMex.Views
             o = default;
             // Only the page's ViewModel is walked here, so these bindings resolve as soon as it is
             // set, independent of device selection.
-            global::CymeMex.ViewModels.MainViewModel xBindScopeOutput2624093_0 = ___tctx.ViewModel;
-            if (xBindScopeOutput2624093_0 == null)
+            global::CymeMex.ViewModels.MainViewModel viewModel = ___tctx.ViewModel;
+            if (viewModel == null)
             {
                 return false;
             }
-            o = xBindScopeOutput2624093_0.IsMappingView;
+            o = viewModel.IsMappingView;
             return true;
         }
         private static bool TryGetInstance_xBind_94(global::CymeMex.Views.MainPage ___tctx, out global::System.Object o)
         {
             o = default;
-            global::CymeMex.ViewModels.MainViewModel xBindScopeOutput2624094_0 = ___tctx.ViewModel;
-            if (xBindScopeOutput2624094_0 == null)
+            global::CymeMex.ViewModels.MainViewModel viewModel = ___tctx.ViewModel;
+            if (viewModel == null)
             {
                 return false;
             }
-            o = xBindScopeOutput2624094_0.ShowsDeviceViews;
+            o = viewModel.ShowsDeviceViews;
             return true;
         }
         private static bool TryGetInstance_xBind_95(global::CymeMex.Views.MainPage ___tctx, out global::System.Object o)
         {
             o = default;
-            global::CymeMex.ViewModels.MainViewModel xBindScopeOutput2624095_0 = ___tctx.ViewModel;
-            if (xBindScopeOutput2624095_0 == null)
+            global::CymeMex.ViewModels.MainViewModel viewModel = ___tctx.ViewModel;
+            if (viewModel == null)
             {
                 return false;
             }
-            o = xBindScopeOutput2624095_0.VersionText;
+            o = viewModel.VersionText;
             return true;
         }
         private static bool TryGetInstance_xBind_96(global::CymeMex.Views.MainPage ___tctx, out global::System.Object o)
         {
             o = default;
-            global::CymeMex.ViewModels.MainViewModel xBindScopeOutput2624096_0 = ___tctx.ViewModel;
-            if (xBindScopeOutput2624096_0 == null)
+            global::CymeMex.ViewModels.MainViewModel viewModel = ___tctx.ViewModel;
+            if (viewModel == null)
             {
                 return false;
             }
-            o = xBindScopeOutput2624096_0.UpdateText;
+            o = viewModel.UpdateText;
             return true;
         }
         private static bool TryGetInstance_xBind_97(global::CymeMex.Views.MainPage ___tctx, out global::System.Object o)
         {
             o = default;
-            global::CymeMex.ViewModels.MainViewModel xBindScopeOutput2624097_0 = ___tctx.ViewModel;
-            if (xBindScopeOutput2624097_0 == null)
+            global::CymeMex.ViewModels.MainViewModel viewModel = ___tctx.ViewModel;
+            if (viewModel == null)
             {
                 return false;
             }
-            o = xBindScopeOutput2624097_0.RestartToUpdateCommand;
+            o = viewModel.RestartToUpdateCommand;
             return true;
         }
         private static bool TryGetInstance_xBind_98(global::CymeMex.Views.MainPage ___tctx, out global::System.Object o)
         {
             o = default;
-            global::CymeMex.ViewModels.MainViewModel xBindScopeOutput2624098_0 = ___tctx.ViewModel;
-            if (xBindScopeOutput2624098_0 == null)
+            global::CymeMex.ViewModels.MainViewModel viewModel = ___tctx.ViewModel;
+            if (viewModel == null)
             {
                 return false;
             }
-            o = xBindScopeOutput2624098_0.HasUpdate;
+            o = viewModel.HasUpdate;
             return true;
         }
         
